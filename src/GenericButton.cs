@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class GenericButton: UIButton{
+	public UILabel Label;
+	public UISprite Background;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class LogsStatusBar : MonoBehaviour {
+	public GameObject LeftButton;
+	public GameObject RightButton;
+}

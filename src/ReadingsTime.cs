@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class ReadingsTime : MonoBehaviour {
+
+	public UILabel description;
+	public UILabel time;
+}
