@@ -97,7 +97,7 @@ public abstract class AssetBundleLoader<TBundleType, TSubClass> : AySingleton<TS
             }
         }
     }
-    public void UnloadBundle(TBundleType type, string id, bool destroy)
+    public void UnloadBundle(TBundleType type, string id, bool destroy = false)
     {
         var index  = _getStoredBundleIndex(type, id);
         if (index != -1)

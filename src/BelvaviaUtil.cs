@@ -121,7 +121,7 @@ public static class BelvaviaUtil
                 message += "\n";
             }
 
-            message += " " + word;
+            message += (message.Length > 0 && !message.EndsWith("\n") ? " " : string.Empty) + word;
         }
 
         return message;

@@ -55,7 +55,7 @@ public class BuyPinataMenu : MonoBehaviour {
 			TabBarTop.AddTab("Aisle " + (i+1));
 			string progress = DataStorage.db[ "user_game_world_stages" ][ stages[i].Get<string>( "id" ) ].Get<string>( "progress" );
 			TabBarTop.UpdateInfo(i, ( progress == "completed" || progress == "unlocked" ) ? 1 : 0 );
-			if ( stages[i].Get<string>( "progress" ) == "completed" )
+			if ( progress == "completed" )
 				curState = i;
 		}
 		TabBarTop.UpdateInfo(curState, 2 );
@@ -175,6 +175,8 @@ public class BuyPinataMenu : MonoBehaviour {
 		if ( pinataList.Count > 0 ) {
 			pinataList.Sort( ( PinataRenderer p1, PinataRenderer p2 ) => { return p1.SortOrder.CompareTo( p2.SortOrder ); } );
 		}
+		foreach ( PinataRenderer p in pinataList )
+			PinataScrollList.AddItem( p.gameObject );
 
 		AssetBundleLoader<MMAssetBundleLoader.AssetType, MMAssetBundleLoader>.Callback cb = delegate( AssetBundle ab, MMAssetBundleLoader.AssetType type, string id ) {
 			bundle = ab;

@@ -1,9 +1,9 @@
 using UnityEngine;
 
 public class Config {
-	public static readonly string url = "https://api.example";
-	public static readonly string cf_url = "https://api.example";
-	public static readonly string login_url = "https://api.example/create_account.json";
+	public static readonly string url = System.Environment.GetEnvironmentVariable("SMALLTHINGS_SERVER") ?? "https://api.example";
+	public static readonly string cf_url = System.Environment.GetEnvironmentVariable("SMALLTHINGS_SERVER") ?? "https://api.example";
+	public static readonly string login_url = (System.Environment.GetEnvironmentVariable("SMALLTHINGS_SERVER") ?? "https://api.example") + "/create_account.json";
 	public static readonly string forum_url = "http://forum.example";
 	public static readonly string website_url = "http://qa.example";
 	public static readonly bool production = true; // false if url is dev url

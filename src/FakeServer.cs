@@ -68,6 +68,9 @@ public class FakeServer : MonoBehaviour
                 case "buy_and_smash.json":
                     BuyAndSmashPinata(req);
                     break;
+                case "buy_pinata.json":
+                    BuyPinata(req);
+                    break;
                 case "smash_pinata.json":
                     SmashPinata(req);
                     break;
@@ -696,6 +699,29 @@ public class FakeServer : MonoBehaviour
         }
     }
 
+    private void BuyPinata(Request r)
+    {
+        JSObject js = GetReturnJSON();
+        string currency = r.parameters["zoom"] == "true" ? "Zoom" : "Beanz";
+        string pinataID = r.parameters["pinata_id"];
+        int pinataCost = DataStorage.db["game_world_pinatas"][pinataID].Get<int>(currency == "Zoom" ? "cost_zoom" : "price");
+        int currencyBalance = DataStorage.db["currencies"][currency].Get<int>("balance");
+
+        if (currencyBalance >= pinataCost)
+        {
+            js["currencies"][currency].Set("balance", currencyBalance - pinataCost);
+            js["user_game_world"][pinataID].Set("quantity", DataStorage.db["user_game_world_pinatas"][pinataID].Get<int>("quantity") + 1);
+            js["user_game_world"][pinataID].Set("type", "Pinata");
+            js["user_game_world"][pinataID].Set("id", pinataID);
+        }
+        else
+        {
+            js["error"].Set("message", LDB.Text("NotEnough" + currency));
+        }
+
+        HandleResult(js, r.callback);
+    }
+
     private void SmashPinata(Request r)
     {
         JSObject js = GetReturnJSON();
@@ -716,23 +742,23 @@ public class FakeServer : MonoBehaviour
         float randy = rand.Next(100) / 100.0f;
 
         ArrayList paytable = DataStorage.db["game_world_pinatas"][pinataID].Get<ArrayList>("pay_table");
-        foreach (JSObject result in paytable)
+        foreach (JSObject entry in paytable)
         {
-            float chance = float.Parse(result.Get<string>("chance")) / 100.0f;
+            float chance = float.Parse(entry.Get<string>("chance")) / 100.0f;
             if (randy >= chance_offset && randy <= (chance_offset + chance))
             {
                 ArrayList thing = new ArrayList();
                 JSObject result_array = new JSObject();
                 result_array.Set("win", true);
-                result_array.Set("winnings", result.Get<string>("payout"));
-                result_array.Set("payout_type", result.Get<string>("payout_type"));
-                result_array.Set("is_item", result.Get<string>("is_item") == "1" ? true : false);
+                result_array.Set("winnings", entry.Get<string>("payout"));
+                result_array.Set("payout_type", entry.Get<string>("payout_type"));
+                result_array.Set("is_item", entry.Get<string>("is_item") == "1" ? true : false);
                 thing.Add(result_array);
                 json["data"].Set("results", thing);
 
-                if (result.Get<string>("is_item") == "1")
+                if (entry.Get<string>("is_item") == "1")
                 {
-                    string itemID = result.Get<string>("payout");
+                    string itemID = entry.Get<string>("payout");
                     JSObject userItem = DataStorage.db["user_game_world_ingredients"][itemID];
                     json["user_game_world"][itemID].Set("quantity", userItem.Get<int>("quantity") + 1);
                     json["user_game_world"][itemID].Set("progress", "purchased");
@@ -859,7 +885,9 @@ public class FakeServer : MonoBehaviour
                 }
                 else
                 {
-                    json["currencies"]["Beanz"].Set("balance", DataStorage.db["currencies"]["Beanz"].Get<int>("balance") + int.Parse(result.Get<string>("payout")));
+                    string currency = entry.Get<string>("payout_type") == "general" ? "Beanz" : "Zoom";
+                    JSObject balance = json["currencies"][currency].Has("balance") ? json["currencies"][currency] : DataStorage.db["currencies"][currency];
+                    json["currencies"][currency].Set("balance", balance.Get<int>("balance") + int.Parse(entry.Get<string>("payout")));
                 }
 
                 return;

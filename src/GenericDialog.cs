@@ -42,7 +42,7 @@ public class GenericDialog : MonoBehaviour {
         };
     }
 
-    public void BringIn(float yposition) {
+    public void BringIn(float yposition = 0f) {
         SetButtonScale();
         transform.localPosition = new Vector3(0, 0, -380);
         Vector3 animPos = anim.transform.localPosition;
@@ -74,7 +74,7 @@ public class GenericDialog : MonoBehaviour {
         titleShadow.text = text;
     }
 
-    public void SetDescriptionAndImage(string text, Transform image, bool hasCancelButton = false) {
+    public void SetDescriptionAndImage(string text, Transform image = null, bool hasCancelButton = false) {
 
         desc.text = text;
 

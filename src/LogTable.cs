@@ -148,7 +148,7 @@ public class LogTable : MonoBehaviour {
 			row = Grid.Add( ObjectPool.Ins.GetObjectForType("LogRow") ).GetComponent<LogRow>();
 			row.SetBGColor( color );
 			
-			row.OnDataCellPressed += (DataCell cell) => {
+			row.OnDataCellPressed = (DataCell cell) => {
 				SelectedCell = cell;
 				if(OnDataCellPressed != null) OnDataCellPressed(cell);
 			};

@@ -6,7 +6,8 @@ public class MMImageLoader : ImageLoader<MMImageLoader.TextureType, MMImageLoade
 		HOUSES,
 		INGREDIENT,
 		BODYPART,
-		PETS
+		PETS,
+		RECIPE_ZWAG
 	}
 	
 	public MMImageLoader()

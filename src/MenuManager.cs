@@ -153,6 +153,13 @@ public class MenuManager : MonoBehaviour {
 							MessageCallback leftButtonCallback = null, string rightButtonText = "", MessageCallback rightButtonCallback = null, 
 							string leftButtonStyle = "", string rightButtonStyle = "" ) {
 		yield return null;
+		if ( messageBox == null ) {
+			messageBox = ( Instantiate( MessageBoxPrefab ) as Transform ).GetComponent<MessageBox>();
+			messageBox.transform.parent = transform;
+		}
+		messageBox.gameObject.SetActiveRecursively( true );
+		messageBox.transform.localPosition = new Vector3( 0, 0, -400 );
+		messageBox.SetMessage( msg, hasCancelButton, closeCallback, leftButtonText, leftButtonCallback, rightButtonText, rightButtonCallback, leftButtonStyle, rightButtonStyle );
 	}
 	
 	//New message box in the world space

@@ -22,6 +22,10 @@ public class MessageBox : MonoBehaviour {
 		Button2.transform.localPosition = new Vector3( Button2.renderer.enabled ? 12 : 999, Button2.transform.localPosition.y, Button2.transform.localPosition.z );
 		Button1Text.text = leftButtonText;
 		Button2Text.text = rightButtonText;
+
+		UIEventListener.Get( CloseButton.gameObject ).onClick = delegate { Cancel(); if ( closeCallback != null ) closeCallback(); };
+		UIEventListener.Get( Button1.gameObject ).onClick = delegate { Cancel(); if ( leftButtonCallback != null ) leftButtonCallback(); };
+		UIEventListener.Get( Button2.gameObject ).onClick = delegate { Cancel(); if ( rightButtonCallback != null ) rightButtonCallback(); };
 	}
 
 	public void Cancel() {

@@ -16,4 +16,8 @@ public static class MiniJsonExtensions {
 		return MiniJSON.jsonDecode(json) as System.Collections.Hashtable;
 	}
 
+	public static string Serialize(this string[] arr) {
+		return MiniJSON.jsonEncode(new System.Collections.ArrayList(arr));
+	}
+
 }

@@ -46,7 +46,7 @@ public abstract class UserCollectableModel<T> where T : IDerived {
 
 	public static T Find(string id)
 	{
-		string collectableName = typeof(T).Name.ToLower();
+		string collectableName = typeof(T).Name.Remove(0,4).ToLower();
 		JSObject data = DataStorage.db["user_game_world_" + collectableName + "s"][id];
 		data.Set("collectable_id", id);
 		T userCollectable = (T) Activator.CreateInstance(typeof(T), new object[] { data });

@@ -1,0 +1,5 @@
+// Why a request got no usable answer (Processor.OnRequestError).
+public enum RequestErrorType {
+	ConnectionError,
+	InvalidResponse
+}

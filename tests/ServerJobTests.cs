@@ -1,0 +1,91 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using Xunit;
+
+// Jobs 1, 2 and 17 of JOBS.md: sign-up against the game server stand-in, the returning start and the
+// analytics queue, each driven through the start as a user drives it (one process a run).
+public class ServerJobTests {
+	// Splash (2 s), then Register; Confirm on the EULA signs in and loads the game scene.
+	const string Splash = "wait 3\nshow\n";
+	const string GameOpens = "click Confirm\nwait 8\nshow\n";
+
+	// The screens `show` printed, in order.
+	static List<string> Screens(string output) {
+		return output.Split("== screen ==").Skip(1).Select(s => s.Substring(0, s.IndexOf("== end =="))).ToList();
+	}
+
+	static JsonElement Db(string dir) {
+		return JsonDocument.Parse(File.ReadAllLines(Path.Combine(dir, "SmallThings.json"))[0]).RootElement;
+	}
+
+	static void NoException(string output) {
+		Assert.DoesNotContain("EXCEPTION", output);
+	}
+
+	[Fact]
+	public void Job1_EmptyEmailIsRefused_SkipCreatesTheAccountAndOpensTheMap() {
+		string dir = StartRunner.NewDataDir();
+		string output = StartRunner.Run(Splash + "click Sign Up\nshow\nclick Okay\nclick Skip\nshow\n" + GameOpens, dir);
+		List<string> screens = Screens(output);
+		NoException(output);
+		Assert.Contains("[Panel] Register", screens[0]);
+		Assert.Contains("Login Problem!", screens[1]);
+		Assert.Contains("Please enter an email address!", screens[1]);
+		Assert.Contains("End User License Agreement", screens[2]);
+		Assert.Contains("[panel] [Panel] Map", screens[3]);
+		Assert.DoesNotContain("[Panel] Register", screens[3]);
+
+		JsonElement db = Db(dir);
+		Assert.False(string.IsNullOrEmpty(db.GetProperty("user").GetProperty("signed_request").GetString()));
+		Assert.Equal(1, db.GetProperty("user").GetProperty("id").GetInt32());
+		Assert.Equal(500, db.GetProperty("currencies").GetProperty("Beanz").GetProperty("balance").GetInt32());
+		Assert.Equal(100, db.GetProperty("currencies").GetProperty("Zoom").GetProperty("balance").GetInt32());
+		Assert.Equal("unlocked", db.GetProperty("user_game_world_stages").GetProperty("stage1").GetProperty("progress").GetString());
+		Assert.Equal(2, db.GetProperty("game_world_stages").EnumerateObject().Count());
+		Assert.Equal(8, db.GetProperty("game_world_pinatas").EnumerateObject().Count());
+		foreach (string flag in new[] { "game_world", "user_game_world", "user", "globals" })
+			Assert.Equal(1, db.GetProperty("timestamps").GetProperty(flag).GetInt32());
+	}
+
+	[Fact]
+	public void Job1_MalformedEmailIsRefused() {
+		string output = StartRunner.Run(Splash + "type Email kid@\nclick Sign Up\nshow\n");
+		Assert.Contains("Please enter an email address!", Screens(output)[1]);
+		Assert.DoesNotContain("End User License Agreement", Screens(output)[1]);
+	}
+
+	[Fact]
+	public void Job2_ReturningStartOpensTheGameWithoutAnAccountRequest() {
+		string dir = StartRunner.NewDataDir();
+		string first = StartRunner.Run(Splash + "type Email kid@example.com\nclick Sign Up\n" + GameOpens, dir);
+		Assert.Contains("create_account", first);
+		string signedRequest = Db(dir).GetProperty("user").GetProperty("signed_request").GetString();
+
+		string second = StartRunner.Run("wait 8\nshow\n", dir);
+		NoException(second);
+		Assert.DoesNotContain("create_account", second);
+		Assert.DoesNotContain("timestamps.json", second);
+		Assert.DoesNotContain("[Panel] Register", second);
+		Assert.Contains("[panel] [Panel] Map", Screens(second).Last());
+		Assert.Equal(signedRequest, Db(dir).GetProperty("user").GetProperty("signed_request").GetString());
+	}
+
+	[Fact]
+	public void Job17_AnalyticsQueueIsSentInOneBatchAndEmptied() {
+		string dir = StartRunner.NewDataDir();
+		StartRunner.Run(Splash + "click Skip\n" + GameOpens, dir);
+		string queue = Path.Combine(dir, "AnalyticsQueue.dat");
+		// an event left over from an earlier start that could not reach the server
+		File.WriteAllText(queue, "{\"baseData\":{\"api_version\":\"1.0\",\"action\":\"TRACKING\",\"object_type\":\"BLOOD_GLUCOSE\",\"object_name\":\"99\"},\"metadata\":{}}\n");
+
+		string output = StartRunner.Run("wait 8\n" + SaveEntry, dir);
+		NoException(output);
+		Assert.Contains("analytics", output);
+		Assert.Equal(string.Empty, File.ReadAllText(queue).Trim());
+	}
+
+	// Job 10's glucose entry: its Save queues and sends an analytics event.
+	const string SaveEntry = "click Menu\nclick Tracker\ntype Glucose 123\nclick Breakfast\nclick Save\nwait 2\n";
+}
