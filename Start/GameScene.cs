@@ -134,7 +134,6 @@ static class GameScene {
 		counter.beanzInfo.Background = Pic("Background", counter.beanzInfo.transform);
 		for (int i = 1; i <= 4; i++) {
 			BodyJar jar = Add<BodyJar>("[BodyJar] " + i, floor.transform);
-			jar.PartID = "";
 			jar.Platform = Pic("Platform", jar.transform);
 			jar.GlassGlobe = Pic("Globe", jar.transform);
 			jar.ItemImage = Add<UISprite>("Item", jar.transform, typeof(BoxCollider), typeof(UIDragPanelContents));
@@ -149,6 +148,7 @@ static class GameScene {
 		UITransitionPanel panel = Panel("[Panel] Smash Pinata", pm, null, typeof(PinataMenu), typeof(SmashPinataMenu));
 		PinataMenu menu = panel.GetComponent<PinataMenu>();
 		UITransitionPanel collection = menu.CollectionPanel = Panel("[Panel] Pinata Collection", panel.transform, "Pinatas");
+		collection.deactivateAllOnDismiss = false;   // its pages keep loading their pictures while a pinata is smashed
 		menu.BuyPinatasButton = Button("[Button] Pinata Shelf", collection.transform, "Pinata Shelf");
 		menu.PinataScrollList = Add<UIScrollList>("Pages", collection.transform);
 		menu.LeftArrow = Button("[Button] Pinata Left", collection.transform, "<");
@@ -178,8 +178,9 @@ static class GameScene {
 		Particles("GemSpill", obj);
 		physics.GetComponent<RopeScript>().target = obj;
 		smash.Emitter = Particles("[Emitter]", Prefabs);
-		UITransitionPanel result = smash.ResultPanel = Panel("[Panel] Pinata Result", panel.transform, null);
-		smash.PanelAnimation = Anim("Anim", result.transform);
+		// The result panel's animation is on its parent, so it plays while the panel comes in (its event shows OK).
+		smash.PanelAnimation = Anim("ResultAnimation", panel.transform);
+		UITransitionPanel result = smash.ResultPanel = Panel("[Panel] Pinata Result", smash.PanelAnimation.transform, null);
 		smash.pinataHit = Clip("pinataHit");
 		smash.pinataBurst = Clip("pinataBurst");
 		smash.gemFall1 = smash.gemFall2 = Clip("gemFall");
@@ -342,7 +343,8 @@ static class GameScene {
 	}
 
 	static void Pets() {
-		UITransitionPanel panel = Hidden(Panel("[Panel] Pets", null, "Pets").gameObject).GetComponent<UITransitionPanel>();
+		UITransitionPanel panel = Panel("[Panel] Pets", null, "Pets");
+		Hidden(panel.gameObject);
 		PetSystem ps = Add<PetSystem>("[PetSystem]", null);
 		ps.panel = panel;
 		ps.CloseButton = Button("[Button] Close Pets", panel.transform, "Close");

@@ -47,8 +47,11 @@ static class InitScene {
 		if (!Directory.Exists(assets)) return;
 		foreach (string dir in Directory.GetDirectories(assets)) {
 			if (Path.GetFileName(dir) == "Images") {
-				foreach (string file in Directory.GetFiles(dir, "*.png"))
-					rtp.ImageList.Add(new Texture2D(2, 2) { name = Path.GetFileNameWithoutExtension(file) });
+				foreach (string file in Directory.GetFiles(dir, "*.png")) {
+					Texture2D image = new Texture2D(2, 2) { name = Path.GetFileNameWithoutExtension(file) };
+					image.LoadImage(File.ReadAllBytes(file));
+					rtp.ImageList.Add(image);
+				}
 				continue;
 			}
 			ResourcesToPersistent.Bundle bundle = new ResourcesToPersistent.Bundle { FolderName = Path.GetFileName(dir) };

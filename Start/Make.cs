@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 
 // Helpers the scene builders use to lay out objects the way a Unity scene file holds them: every root is
@@ -28,13 +29,20 @@ static class Make {
 			go.transform.parent = parent;
 			go.transform.localPosition = Vector3.zero;
 		}
-		foreach (Type t in types) go.AddComponent(t);
+		foreach (Type t in types) Loaded(go.AddComponent(t));
 		return go;
 	}
 
 	public static T Add<T>(string name, Transform parent, params Type[] more) where T : Component {
 		GameObject go = Go(name, parent, more);
-		return go.GetComponent<T>() ?? go.AddComponent<T>();
+		return go.GetComponent<T>() ?? Loaded(go.AddComponent<T>());
+	}
+
+	// Unity loads a script's public string fields as "" when the scene leaves them empty.
+	static T Loaded<T>(T component) where T : Component {
+		foreach (FieldInfo f in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+			if (f.FieldType == typeof(string) && f.GetValue(component) == null) f.SetValue(component, "");
+		return component;
 	}
 
 	public static GameObject Hidden(GameObject go) {

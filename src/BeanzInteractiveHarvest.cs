@@ -175,6 +175,7 @@ public class BeanzInteractiveHarvest : MonoBehaviour
 		if((--activeBeanz) <= 0) {
 			activeBeanz = 0;
 			activeValue = 0;
+			CurrencyHeader.ins.AutoUpdate = true;
 		}
 	}
 	

@@ -24,7 +24,9 @@ public static class LogHistory {
 		}
 	}
 	
+	//the log screen calls Init when its scene starts, then listens: listeners of a scene loaded before are dropped
 	public static void Init(){
+		OnLogAdded = OnLogUpdated = OnLogDeleted = null;
 		Load();
 		if(OnLogHistoryLoaded != null) OnLogHistoryLoaded();
 	}

@@ -12,9 +12,9 @@ public class OrderedGrid : MonoBehaviour {
 	List<Transform> Items = new List<Transform>();
 	
 	public GameObject Add(GameObject go){
-		string name = go.name;
-		if(name.StartsWith("[")) name = name.Substring(name.IndexOf(']') + 2);
-		go.name = string.Format("[{0}] {1}", Items.Count.ToString().PadLeft(5, '0'), name);
+		string baseName = go.name;
+		if(baseName.StartsWith("[")) baseName = baseName.Substring(baseName.IndexOf(']') + 2);
+		go.name = string.Format("[{0}] {1}", Items.Count.ToString().PadLeft(5, '0'), baseName);
 		
 		go.transform.parent = transform;
 		go.transform.localPosition = Vector3.zero;
@@ -35,6 +35,7 @@ public class OrderedGrid : MonoBehaviour {
 		Items.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
 		
 		for(int i=0; i<Items.Count; i++){
+			Items[i].parent = transform; //last child: the hierarchy keeps the grid's order
 			Items[i].localPosition = arrangement == Arrangement.Horizontal ?
 				new Vector3(i * cellWidth, 0f, 0f) : new Vector3(0f, -i * cellHeight, 0f);
 		}

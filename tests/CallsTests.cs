@@ -215,7 +215,7 @@ public class CallsExceptionTests : IDisposable {
 		}
 	}
 
-	static int QuitCount() { return Host.Output.Count(line => line == "Application.Quit"); }
+	static int QuitCount() { return Host.Output.ToArray().Count(line => line == "Application.Quit"); }
 }
 
 // Job 24: utilities.

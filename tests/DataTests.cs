@@ -116,6 +116,8 @@ public class JSObjectTests {
 		var back = JSObject.FromJSON(json);
 		Assert.Equal("two\nlines \"quoted\" \\ tab\t", back.Get<string>("note"));
 		Assert.Equal(1.25, back.Get<double>("n"));
+		string ordered = "{\"zw3\":1,\"a\":[true,\"x\"],\"m\":{\"z\":null,\"b\":2.5},\"k\":\"v\"}";
+		Assert.Equal(ordered.Replace("\"z\":null,", ""), JSObject.FromJSON(ordered).ToJSON());
 	}
 
 	[Theory]
@@ -150,6 +152,22 @@ public class RequestTests {
 		} finally {
 			Request.urlPrefix = prefix;
 		}
+	}
+
+	[Fact]
+	public void AnUnreachableServerRaisesOnRequestErrorAndNoCallback() {
+		RequestErrorType? error = null;
+		bool called = false;
+		Processor.RequestError onError = (type, ldbText, fatal) => error = type;
+		Processor.OnRequestError += onError;
+		try {
+			Assert.True(JSONClient.SendRequest(new Request("http://127.0.0.1:1/user_timestamps.json"), (text, answer) => called = true));
+			for (int i = 0; i < 10; i++) UnityEngine.Host.Frame();   // one request a frame; others may be queued before it
+		} finally {
+			Processor.OnRequestError -= onError;
+		}
+		Assert.Equal(RequestErrorType.ConnectionError, error);
+		Assert.False(called);
 	}
 
 	[Fact]

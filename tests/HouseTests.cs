@@ -19,6 +19,8 @@ public class HouseRuleTests : IDisposable {
 		Environment.SetEnvironmentVariable("SMALLTHINGS_DATA", dataDir);   // one file for all: DataStorage saves on the thread pool
 		DataStorage.initialize("SmallThings.json");
 		JSObject file = JSObject.FromJSON(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "game_world.json")));
+		foreach (string id in file["game_world"]["ingredients"].GetKeys())          // as the stand-in gives a new user
+			if (!file["new_user"]["user_game_world"].Has(id)) file["new_user"]["user_game_world"][id].Set("id", id).Set("type", "Ingredient").Set("quantity", 0).Set("progress", "available");
 		DataStorage.parseData(JSObject.FromJSON("{\"timestamps\":{\"game_world\":1,\"user_game_world\":1,\"user\":1},\"game_world\":" + file["game_world"].ToJSON()
 			+ ",\"user_game_world\":" + file["new_user"]["user_game_world"].ToJSON() + ",\"currencies\":" + file["new_user"]["currencies"].ToJSON() + "}"), false);
 		server = new GameObject("server");
@@ -175,5 +177,192 @@ public class HouseRuleTests : IDisposable {
 		string given = db["user"]["metadata"].Get<string>("pinata_given");
 		Assert.StartsWith("pinata", given);
 		Assert.True(db["user_game_world_placeables"]["zw1_placeable2"].Get<bool>("harvestable_cl"));
+	}
+
+	[Fact]
+	public void Job16_three_touches_toggle_the_debug_menu_and_four_the_admin_menu() {
+		GameObject go = new GameObject("menus");
+		DebugMenu menus = go.AddComponent<DebugMenu>();
+		AyMenu debug = go.AddComponent<AyMenu>(), admin = go.AddComponent<AyMenu>();
+		admin.type = AyMenu.MenuType.ADMIN;
+		menus.menus.Add(debug);
+		menus.menus.Add(admin);
+		System.Reflection.FieldInfo isOpen = typeof(AyMenu).GetField("isOpen", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+		Host.Execute("touches 3");
+		Assert.True((bool)isOpen.GetValue(debug));
+		Assert.False((bool)isOpen.GetValue(admin));
+		Host.Execute("touches 4");
+		Host.Execute("touches 3");
+		Assert.False((bool)isOpen.GetValue(debug));
+		Assert.True((bool)isOpen.GetValue(admin));
+		UnityEngine.Object.Destroy(go);
+	}
+}
+
+// Jobs 3-9 and 12-16: the start driven as a user drives it, on an account made at sign-up (a copy for each test).
+public class HouseJobTests {
+	static readonly Lazy<string> account = new Lazy<string>(() => {
+		string dir = StartRunner.NewDataDir();
+		StartRunner.Run("wait 3\nclick Skip\nclick Confirm\nwait 8\n", dir);
+		return dir;
+	});
+
+	static string Account() {
+		string dir = StartRunner.NewDataDir();
+		foreach (string file in Directory.GetFiles(account.Value, "*", SearchOption.AllDirectories)) {
+			string to = Path.Combine(dir, Path.GetRelativePath(account.Value, file));
+			Directory.CreateDirectory(Path.GetDirectoryName(to));
+			File.Copy(file, to);
+		}
+		return dir;
+	}
+
+	// runs the commands on a copy of the account; gives the screens `show` printed and the saved data
+	static string[] Play(string commands, out JSObject db, string args = "") {
+		string dir = Account();
+		string output = StartRunner.Run("wait 4\n" + commands, dir, args);
+		Assert.DoesNotContain("EXCEPTION", output);
+		db = JSObject.FromJSON(File.ReadAllLines(Path.Combine(dir, "SmallThings.json"))[0]);
+		return output.Split("== screen ==").Skip(1).Select(s => s.Substring(0, s.IndexOf("== end =="))).ToArray();
+	}
+
+	const string House = "click [Button] stage1\nwait 3\n";
+	const string Menu = "click [Button] Menu\nwait 1\n";
+	static string Tap(string name, int times = 1) { return string.Concat(Enumerable.Repeat("click " + name + "\nwait 1\n", times)); }
+	static string Buy(int n) { return string.Concat(Enumerable.Range(1, n).Select(i => Tap("[Button] Item " + i))); }
+	static string Smash(int pinata, string button) { return "wait 2\n" + Tap("pinata" + pinata + "(Clone)", 3) + "wait 2\nshow\n" + Tap(button) + "wait 1\n"; }
+
+	[Fact]
+	public void Job3_the_map_has_a_house_an_item_in_order_and_a_locked_house_says_so() {
+		JSObject db;
+		string[] s = Play("show [Panel] Map\nclick [Button] stage2\nshow\nclick [Button] Okay\n" + House + "show\n", out db);
+		Assert.True(s[0].IndexOf("Maple") < s[0].IndexOf("Willow") && s[0].IndexOf("Willow") < s[0].IndexOf("???"));
+		Assert.Contains("House locked!", s[1]);
+		Assert.Contains("[panel] [Panel] Inside House", s[2]);
+	}
+
+	[Fact]
+	public void Job4_the_house_shows_its_floors_and_a_harvest_raises_the_gold_in_the_header() {
+		JSObject db;
+		string[] s = Play(House + "show\nclick zw1_placeable1/zw1_placeable1\nwait 4\nshow [CurrencyHeader]\nclick zw1_placeable3/zw1_placeable3\nshow\n", out db);
+		foreach (string text in new[] { "Calvin", "Dotty", "Ezra", "Fizz", "0/5" }) Assert.Contains(text, s[0]);
+		Assert.Contains("110", s[1]);
+		Assert.Equal(110, db["currencies"]["Zoom"].Get<int>("balance"));
+		Assert.Contains("[panel] [PropSubmenu]\n  Mutate", s[2]);
+	}
+
+	[Fact]
+	public void Job5_five_ingredients_unlock_a_prop_the_upgrade_raises_it_and_too_few_beanz_offer_the_pinata_game() {
+		JSObject db;
+		string prop4 = Tap("zw1_placeable4/zw1_placeable4");
+		string[] s = Play(House + prop4 + "show [Panel] Craft\n" + Buy(5) + "wait 2\nshow\n" + prop4 + "wait 3\n" + prop4 + Tap("[Button] Mutate") + Buy(5) + "wait 2\n"
+			+ "click zw1_placeable3/zw1_placeable3\n" + Tap("[Button] Mutate") + Buy(2) + "show\nclick [Button] Play Pinata\nwait 2\nshow\n", out db);
+		foreach (string text in new[] { "0/5", "Nut", "Wire", "20" }) Assert.Contains(text, s[0]);
+		Assert.DoesNotContain("[Panel] Craft", s[1]);
+		Assert.Contains("400", s[1]);
+		Assert.Equal(2, db["user_game_world_placeables"]["zw1_placeable4"]["currencies"]["level"].Get<int>("balance"));
+		Assert.Contains("Out of Beanz!", s[2]);
+		Assert.Contains("[panel] [Panel] Smash Pinata", s[3]);
+		Assert.Equal(500 - 10 * 20 - 200, db["currencies"]["Beanz"].Get<int>("balance"));
+	}
+
+	[Fact]
+	public void Job6_four_body_parts_unlock_the_monster_and_a_finished_house_opens_the_next() {
+		string parts = "";
+		for (int part = 1; part <= 4; part++) parts += "click zw4_character_recipe" + part + "\nwait 2\n" + Buy(5) + "wait 3\nshow\n" + Tap("[Button] Okay");
+		JSObject db;
+		string[] s = Play(House + parts + Tap("zw1_placeable4/zw1_placeable4") + Buy(5) + "wait 2\nclick [Button] Home\nwait 3\nclick [Button] stage2\nwait 3\nshow\n", out db);
+		Assert.Contains("Almost there...", s[0]);
+		Assert.Contains("You've unlocked Fizz!", s[3]);
+		Assert.Equal("unlocked", db["user_game_world_characters"]["zw4"].Get<string>("progress"));
+		Assert.Equal("unlocked", db["user_game_world_stages"]["stage2"].Get<string>("progress"));
+		Assert.Contains("[panel] [Panel] Inside House", s[4]);
+	}
+
+	[Fact]
+	public void Job7_a_pet_is_bought_equipped_beside_its_monster_unequipped_and_a_dear_one_is_refused() {
+		JSObject db;
+		string monster = "click [Button] Monster\nwait 2\n";
+		string[] s = Play(House + monster + monster + "show\nclick [Button] Pet 1\nclick [Button] Confirm Pet\nwait 2\nclick [Pet] zw1\nwait 3\n"
+			+ monster + Tap("[Button] Pet 1") + "show\n" + Tap("[Button] Pet 1") + Tap("[Button] Pets Right") + Tap("[Button] Pets Left") + "click [Button] Pet 2\nshow\n", out db);
+		Assert.Contains("[panel] [Panel] Pet Collection\n  100\n  5\n  5000", s[0]);
+		Assert.Contains("  Equip!", s[1]);
+		Assert.Contains("Un-Equip!", s[2]);
+		Assert.Contains("Out of Beanz!", s[2]);
+		Assert.Equal(400, db["currencies"]["Beanz"].Get<int>("balance"));
+		Assert.Equal(100 + 10 + 5, db["currencies"]["Zoom"].Get<int>("balance"));   // the monster's harvest and the pet's
+		Assert.Equal("pet1", db["user_game_world_characters"]["zw1"].Get<string>("current_pet"));
+	}
+
+	[Fact]
+	public void Job8_pinatas_are_smashed_owned_or_bought_with_gold_and_give_their_result() {
+		JSObject db;
+		string[] s = Play(House + "click [Button] Pinata\nwait 3\nshow\nclick [Button] Buy pinata1\n" + Smash(1, "[Button] Pinata OK")
+			+ "click [Button] Buy pinata2\n" + Smash(2, "[Button] Pinata OK") + "click [Button] Buy pinata4\nwait 1\nshow\nclick [Button] Okay\n"
+			+ "click [Button] Buy pinata3\n" + Smash(3, "[Button] Show Me") + "show\n" + Tap("[Button] Pinata") + "wait 2\n" + Tap("[Button] Close Pinata") + "wait 2\nshow\n", out db);
+		Assert.Contains("Maple House 1/1", s[0]);
+		Assert.Contains("You've won some beanz!", s[1]);
+		Assert.Contains("You've won some gold!", s[2]);
+		Assert.Contains(LDB.Text("NotEnoughZoom", string.Empty), s[3]);
+		Assert.Contains("You won Nut!", s[4]);
+		Assert.Contains("1/5", s[5]);                                            // Show me: the house, the part's jar
+		Assert.Contains("[panel] [Panel] Inside House", s[6]);
+		Assert.Equal(100 - 50 + 20 - 50, db["currencies"]["Zoom"].Get<int>("balance"));
+		Assert.Equal(520, db["currencies"]["Beanz"].Get<int>("balance"));
+	}
+
+	[Fact]
+	public void Job9_the_shelf_sells_a_pinata_for_beanz_or_gold_and_says_when_the_gold_is_short() {
+		JSObject db;
+		string buy = Tap("[Button] Buy Pinata");
+		string[] s = Play(House + "click [Button] Pinata\nwait 3\nclick [Button] Pinata Shelf\nwait 3\nshow [Panel] Buy Pinatas\n" + buy
+			+ "click [Toggle] Currency\n" + buy + buy + buy + "show\n", out db);
+		foreach (string text in new[] { "Aisle 1", "Aisle 2", "Star Pinata", "Big Pinata", "50 beanz / 50 gold" }) Assert.Contains(text, s[0]);
+		Assert.Contains("[panel] [Panel] Message(Clone)\n  " + LDB.Text("NotEnoughZoom"), s[1]);
+		Assert.Equal(450, db["currencies"]["Beanz"].Get<int>("balance"));
+		Assert.Equal(0, db["currencies"]["Zoom"].Get<int>("balance"));
+		Assert.Equal(1 + 3, db["user_game_world_pinatas"]["pinata1"].Get<int>("quantity"));
+	}
+
+	[Fact]
+	public void Job12_options_keep_the_music_setting_across_starts_and_reset_returns_to_register() {
+		string dir = Account();
+		string options = "wait 4\n" + Menu + Tap("[Button] Options") + "click [Checkbox] Music\n";
+		StartRunner.Run(options, dir);
+		Assert.Contains("\"PlayMusic\":[\"int\",\"0\"]", File.ReadAllText(Path.Combine(dir, "playerprefs.json")));
+		StartRunner.Run(options, dir);                                         // read back as off, so this tap turns it on
+		Assert.Contains("\"PlayMusic\":[\"int\",\"1\"]", File.ReadAllText(Path.Combine(dir, "playerprefs.json")));
+		string output = StartRunner.Run(options + "click [Button] Reset Account\nshow\nclick [Button] Okay\nwait 4\nshow\n", dir);
+		Assert.Contains("Do you want to reset your account?", output);
+		Assert.Contains("[panel] [Panel] Register", output.Substring(output.LastIndexOf("== screen ==")));
+		Assert.False(File.Exists(Path.Combine(dir, "SmallThings.json")));
+	}
+
+	[Fact]
+	public void Job13_15_the_footer_menu_opens_and_closes_shows_the_version_and_opens_help() {
+		JSObject db;
+		string[] s = Play(Menu + "show [Panel] Footer Menu\nclick [Button] Help\nwait 1\nshow\nclick [Button] Close Help\nwait 1\nshow\n" + Menu + Menu + "show\n", out db);
+		Assert.Contains("version 1.1.1", s[0]);
+		Assert.Contains("[panel] [Panel] Help", s[1]);
+		Assert.DoesNotContain("[Panel] Help", s[2]);
+		Assert.Contains("[panel] [Panel] Map", s[2]);
+		Assert.DoesNotContain("[Panel] Footer Menu", s[3]);
+	}
+
+	[Fact]
+	public void Job14_the_adherence_link_awards_a_pinata_whose_ok_plays_it() {
+		JSObject db;
+		string[] s = Play("show\nclick [Button] AnimBox OK\n" + Smash(1, "[Button] Pinata OK"), out db, "--invoke-url monstermanor://adherence");
+		Assert.Contains("You have been awarded with\n  a pinata for tracking!", s[0]);
+		Assert.Contains("You've won some beanz!", s[1]);
+		Assert.Equal(0, db["user_game_world_pinatas"]["pinata1"].Get<int>("quantity"));
+	}
+
+	[Fact]
+	public void Job16_four_touches_or_key_d_leave_the_debug_tool_shut_in_production() {
+		JSObject db;
+		string[] s = Play("touches 4\nkey D\nshow\n", out db);
+		Assert.DoesNotContain("[Panel] Debug", s[0]);
+		Assert.Contains("[panel] [Panel] Map", s[0]);
 	}
 }

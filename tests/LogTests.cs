@@ -24,7 +24,7 @@ public class LogJobTests {
 			"click [Button] Menu\nclick [Button] Tracker\nwait 1\nshow [Panel] Entry\n" +
 			"click ActionButton\nwait 1\nshow [Dialog] Generic\nclick [Button] Okay\n" +      // empty glucose
 			"type GlucoseInput 5.6x.78\nclick MealTime\nclick Pre-Lunch\n" +                // the validator keeps "5.67"
-			"type NoteInput after soccer\ntype TimeInput 8:30 AM\nshow [Panel] Entry\nclick ActionButton\nwait 2\n" +
+			"type NoteInput after soccer\ntype TimeInput " + new string('\b', 25) + "8:30 AM\nshow [Panel] Entry\nclick ActionButton\nwait 2\n" +
 			"click [Button] Menu\nclick [Button] Tracker\nwait 1\ntype GlucoseInput 7\nclick EntryRightButton\nwait 1\nshow [Dialog] Generic\n", dir);
 
 		Assert.Contains("New Entry", output);
@@ -152,6 +152,8 @@ public class LogStaticsTests : IDisposable {
 			LogHistory.Init();   // read back from the file, as at the next start
 			Log kept = Assert.Single(LogHistory.GetLogsForDate(day));
 			Assert.Equal(("6", "Pre-Lunch", "n", day), (kept.Glucose, kept.Tag, kept.Note, kept.Date));
+			LogHistory.AddLog(NewLog("7", "Other", day));
+			Assert.Equal(4, events.Count);   // Init drops the listeners of a scene loaded before
 		} finally {
 			LogHistory.OnLogAdded -= added; LogHistory.OnLogUpdated -= updated; LogHistory.OnLogDeleted -= deleted;
 		}

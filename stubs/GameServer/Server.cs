@@ -15,7 +15,7 @@ namespace GameServer {
 		class User {
 			public int id;
 			public string signedRequest;
-			public JsonObject data; // currencies and user_game_world, copied from new_user
+			public JsonObject data; // user, currencies and user_game_world, copied from new_user
 		}
 
 		static HttpListener listener;
@@ -82,9 +82,10 @@ namespace GameServer {
 				user = new User { id = users.Count + 1 };
 				user.signedRequest = SignedRequest(user.id);
 				user.data = world["new_user"].DeepClone().AsObject();
+				// a record for every ingredient, none bought yet (FakeServer counts a recipe's ingredients over these keys)
 				foreach (var ingredient in world["game_world"]["ingredients"].AsObject())
 					if (!user.data["user_game_world"].AsObject().ContainsKey(ingredient.Key))
-						user.data["user_game_world"][ingredient.Key] = new JsonObject { ["id"] = ingredient.Key, ["type"] = "Ingredient", ["quantity"] = 0 };
+						user.data["user_game_world"][ingredient.Key] = new JsonObject { ["id"] = ingredient.Key, ["type"] = "Ingredient", ["quantity"] = 0, ["progress"] = "available" };
 				users[user.signedRequest] = user;
 				return new JsonObject { ["data"] = new JsonObject { ["user_id"] = user.id, ["signed_request"] = user.signedRequest } };
 			case "timestamps.json":
@@ -107,7 +108,7 @@ namespace GameServer {
 				if (user == null) return Error("Not signed in");
 				return new JsonObject {
 					["timestamps"] = new JsonObject { ["user"] = 1 },
-					["user"] = new JsonObject { ["id"] = user.id, ["signed_request"] = user.signedRequest },
+					["user"] = UserAnswer(user),
 					["currencies"] = user.data["currencies"].DeepClone()
 				};
 			case "version_check.json":
@@ -119,6 +120,13 @@ namespace GameServer {
 				status = 404;
 				return Error("Unknown request " + path);
 			}
+		}
+
+		static JsonObject UserAnswer(User user) {
+			JsonObject answer = user.data["user"].DeepClone().AsObject();
+			answer["id"] = user.id;
+			answer["signed_request"] = user.signedRequest;
+			return answer;
 		}
 
 		static JsonObject Error(string message) {

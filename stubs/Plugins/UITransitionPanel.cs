@@ -3,8 +3,9 @@
 // delegates; after a short transition (TransitionTime of game time, plus a Transition's delay) come the
 // one-shot start-complete delegates, then the enter-completed ones. Dismiss calls the exit-start
 // delegates; after the transition the exit-transition ones, then the panel is deactivated (OnDisable
-// runs). The Immediate forms do it all at once. The one-shot temp transition delegates run at the end of
-// the next transition. A Transition moves the panel between two local positions. Nothing is drawn.
+// runs; with deactivateAllOnDismiss false it stays active, moved off screen). The Immediate forms do it
+// all at once. The one-shot temp transition delegates run at the end of the next transition.
+// A Transition moves the panel between two local positions. Nothing is drawn.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -30,6 +31,10 @@ public class UITransitionPanel : UIPanel {
 	// How long a transition takes (game time); the start runs 0.5 s of frames after each command.
 	public const float TransitionTime = 0.1f;
 
+	// EZ GUI's switch: false leaves a dismissed panel active, moved off screen (by OffScreen) until brought in again.
+	public bool deactivateAllOnDismiss = true;
+	static readonly Vector3 OffScreen = new Vector3(10000f, 10000f, 0f);
+
 	TransitionStartDelegate enterStart;
 	TransitionCompleteDelegate enterCompleted;
 	TransitionCompleteDelegate exitTransition;
@@ -42,6 +47,8 @@ public class UITransitionPanel : UIPanel {
 	int serial;
 	float elapsed;
 	Transition trans;
+	bool parked;
+	Vector3 homePos;
 
 	public UIPanelManager panelManager {
 		get {
@@ -81,15 +88,19 @@ public class UITransitionPanel : UIPanel {
 	}
 
 	// A new transition replaces a running one (whose end delegates then do not run).
-	// Dismissing a panel that is already inactive or already on its way out does nothing.
+	// Dismissing a panel that is already inactive (or off screen) or already on its way out does nothing.
 	internal void StartTransition(bool bringIn, Transition t, bool immediate) {
-		if (!bringIn && (!gameObject.activeSelf || (running && !bringingIn))) return;
+		if (!bringIn && (!gameObject.activeSelf || parked || (running && !bringingIn))) return;
 		int my = ++serial;
 		running = true;
 		bringingIn = bringIn;
 		elapsed = 0f;
 		trans = t;
-		if (bringIn) gameObject.SetActive(true);
+		if (bringIn) {
+			gameObject.SetActive(true);
+			if (parked) transform.localPosition = homePos;
+			parked = false;
+		}
 		if (t != null) transform.localPosition = t.from;
 		if (bringIn) {
 			if (enterStart != null) enterStart();
@@ -125,7 +136,15 @@ public class UITransitionPanel : UIPanel {
 				if (exitTransition != null) exitTransition(this);
 				if (temp != null) temp(this);
 			} finally {
-				if (serial == my) gameObject.SetActive(false);   // unless a delegate brought it back in
+				if (serial == my) {   // unless a delegate brought it back in
+					if (deactivateAllOnDismiss) {
+						gameObject.SetActive(false);
+					} else {
+						homePos = transform.localPosition;
+						transform.localPosition = homePos + OffScreen;
+						parked = true;
+					}
+				}
 			}
 		}
 	}

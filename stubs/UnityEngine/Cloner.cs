@@ -1,39 +1,32 @@
-// Stand-in for Unity's Instantiate copy (not a Unity type): clones a hierarchy, copies component fields, re-points inner references.
+// Stand-in for Unity's Instantiate copy (not a Unity type): clones a hierarchy, copies component fields as Unity
+// serializes them and re-points references into the cloned hierarchy to the clones.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
 	internal static class Cloner
 	{
-		internal static Object Clone(Object original, Vector3? position, Quaternion? rotation)
+		internal static Object Clone(Object original)
 		{
 			if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
-			GameObject root = original as GameObject ?? (original is Component ? ((Component)original).gameObject : null);
+			GameObject root = original as GameObject ?? ((Component)original).gameObject;
 			Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
-			if (root == null)
-			{
-				Object copy = (Object)Activator.CreateInstance(original.GetType(), true);
-				CopyFields(original, copy, map, true);
-				copy.name = original.name + "(Clone)";
-				return copy;
-			}
+			List<Component> originals = new List<Component>();
 			GameObject clone;
 			Engine.suspend++;
 			try
 			{
-				List<Component> originals = new List<Component>();
 				clone = CopyTree(root, null, map, originals);
 				clone.name = root.name + "(Clone)";
 				foreach (Component c in originals) CopyComponent(c, (Component)map[c], map);
-				if (position.HasValue) clone.transform.localPosition = position.Value;
-				if (rotation.HasValue) clone.transform.localRotation = rotation.Value;
 			}
 			finally { Engine.suspend--; }
 			Engine.Refresh(clone);
-			return original is GameObject ? clone : (Object)map[original];
+			return (Object)map[original];
 		}
 
 		static GameObject CopyTree(GameObject src, Transform parent, Dictionary<object, object> map, List<Component> originals)
@@ -65,27 +58,26 @@ namespace UnityEngine
 				return;
 			}
 			if (src is Behaviour) ((Behaviour)dst).enabled = ((Behaviour)src).enabled;
-			CopyFields(src, dst, map, false);
+			CopyFields(src, dst, map);
 			if (dst is Animation) ((Animation)dst).Cloned((Animation)src);
 		}
 
-		// The engine's own components copy every field (their hidden state is Unity's serialized state);
-		// scripts copy what Unity serializes: public or [SerializeField] fields of serializable types.
-		static void CopyFields(object src, object dst, Dictionary<object, object> map, bool all)
+		// The engine's own components copy every field; scripts copy what Unity serializes: public or [SerializeField]
+		// fields of serializable types. Other fields keep their initial values, as in Unity.
+		static void CopyFields(object src, object dst, Dictionary<object, object> map)
 		{
-			for (Type t = src.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+			for (Type t = src.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
 			{
-				bool stand = all || IsStandIn(t.Assembly);
+				bool engine = t.Assembly == typeof(Object).Assembly;
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-				{
-					if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
-					if (!stand && ((!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) || !Serializable(f.FieldType))) continue;
-					f.SetValue(dst, CopyValue(f.GetValue(src), map, 0));
-				}
+					if (Copied(f, engine)) f.SetValue(dst, CopyValue(f.GetValue(src), map, 0));
 			}
 		}
-
-		static bool IsStandIn(Assembly a) { return a == typeof(Object).Assembly; }
+		static bool Copied(FieldInfo f, bool all)
+		{
+			if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || typeof(Delegate).IsAssignableFrom(f.FieldType)) return false;
+			return all || ((f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && Serializable(f.FieldType));
+		}
 
 		static bool Serializable(Type t)
 		{
@@ -99,20 +91,21 @@ namespace UnityEngine
 			return t.IsClass && !t.IsAbstract && t.IsDefined(typeof(SerializableAttribute), false) && !(t.Namespace ?? "").StartsWith("System");
 		}
 
+		// Objects inside the clone are re-pointed; arrays, lists and [Serializable] classes are copied.
 		static object CopyValue(object v, Dictionary<object, object> map, int depth)
 		{
 			if (v == null || v is string || v.GetType().IsValueType) return v;
 			object mapped;
 			if (v is Object) return map.TryGetValue(v, out mapped) ? mapped : v;
+			Type t = v.GetType();
 			if (v is Array)
 			{
 				Array a = (Array)v;
 				if (a.Rank != 1) return v;
-				Array n = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
+				Array n = Array.CreateInstance(t.GetElementType(), a.Length);
 				for (int i = 0; i < a.Length; i++) n.SetValue(CopyValue(a.GetValue(i), map, depth + 1), i);
 				return n;
 			}
-			Type t = v.GetType();
 			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
 			{
 				IList n = (IList)Activator.CreateInstance(t);
@@ -121,10 +114,9 @@ namespace UnityEngine
 			}
 			if (UserClass(t) && depth < 7)
 			{
-				object n = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+				object n = RuntimeHelpers.GetUninitializedObject(t);
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-					if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && !typeof(Delegate).IsAssignableFrom(f.FieldType))
-						f.SetValue(n, CopyValue(f.GetValue(v), map, depth + 1));
+					if (Copied(f, true)) f.SetValue(n, CopyValue(f.GetValue(v), map, depth + 1));
 				return n;
 			}
 			return v;

@@ -13,15 +13,14 @@ namespace UnityEngine
 		internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		internal static readonly List<Invocation> invokes = new List<Invocation>();
 		internal static readonly List<Object> destroyQueue = new List<Object>();
-		internal static readonly List<KeyValuePair<float, Object>> delayedDestroys = new List<KeyValuePair<float, Object>>();
 		internal static readonly List<Animation> animations = new List<Animation>();
 		internal static readonly Dictionary<int, KeyValuePair<string, Action>> scenes = new Dictionary<int, KeyValuePair<string, Action>>();
 		internal static int suspend;
 		internal static int pendingLevel = -1;
 
-		internal class Invocation { public MonoBehaviour owner; public string method; public float at, rate; public int frame; }
+		internal class Invocation { public MonoBehaviour owner; public string method; public float at; public int frame; }
 
-		// ---- lifecycle ----
+		// ---- lifecycle: Awake when first active, OnEnable/OnDisable as a script goes live or not ----
 		internal static void Refresh(GameObject go)
 		{
 			if (suspend > 0 || go == null || go.destroyed) return;
@@ -29,23 +28,19 @@ namespace UnityEngine
 		}
 		static void RefreshTree(Transform t)
 		{
-			if (t == null) return;
 			GameObject g = t.gameObject;
 			if (g.destroyed) return;
-			bool act = g.activeInHierarchy;
 			foreach (Component c in g.components.ToArray())
 			{
-				if (c.destroyed) continue;
 				MonoBehaviour mb = c as MonoBehaviour;
-				if (mb != null)
+				if (mb != null && !mb.destroyed)
 				{
-					if (act && !mb.awoken) { mb.awoken = true; Call(mb, "Awake"); }
-					bool live = act && mb.enabled && !mb.destroyed && g.activeInHierarchy;
-					if (live && !mb.live) { mb.live = true; Call(mb, "OnEnable"); }
-					else if (!live && mb.live) { mb.live = false; Call(mb, "OnDisable"); }
+					if (g.activeInHierarchy && !mb.awoken) { mb.awoken = true; Call(mb, "Awake", null); }
+					bool live = mb.enabled && !mb.destroyed && g.activeInHierarchy;
+					if (live && !mb.live) { mb.live = true; Call(mb, "OnEnable", null); }
+					else if (!live && mb.live) { mb.live = false; Call(mb, "OnDisable", null); }
 					if (!g.activeInHierarchy) StopCoroutines(mb);
 				}
-				else if (c is Animation) ((Animation)c).AutoPlay(act);
 			}
 			foreach (Transform child in t.children.ToArray()) RefreshTree(child);
 		}
@@ -54,7 +49,7 @@ namespace UnityEngine
 			foreach (Coroutine co in coroutines) if (co.owner == (object)mb) co.done = true;
 		}
 
-		// ---- reflection messages ----
+		// ---- messages by reflection (private methods too, the most derived first) ----
 		static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo[]> methodCache = new Dictionary<KeyValuePair<Type, string>, MethodInfo[]>();
 		static MethodInfo[] Methods(Type type, string name)
 		{
@@ -71,16 +66,13 @@ namespace UnityEngine
 		}
 		internal static MethodInfo FindMethod(Type type, string name, object value)
 		{
-			MethodInfo zero = null;
-			foreach (MethodInfo m in Methods(type, name))
+			MethodInfo[] all = Methods(type, name);
+			foreach (MethodInfo m in all)
 			{
 				ParameterInfo[] ps = m.GetParameters();
-				if (ps.Length == 0) { if (zero == null) zero = m; if (value == null) return m; continue; }
-				if (value == null ? !ps[0].ParameterType.IsValueType : ps[0].ParameterType.IsInstanceOfType(value)) return m;
+				if (ps.Length == 0 ? value == null : value != null && ps[0].ParameterType.IsInstanceOfType(value)) return m;
 			}
-			if (zero != null) return zero;
-			foreach (MethodInfo m in Methods(type, name)) return m;
-			return null;
+			return all.Length > 0 ? all[0] : null;
 		}
 		internal static object Invoke(object target, MethodInfo m, object value)
 		{
@@ -90,9 +82,10 @@ namespace UnityEngine
 				object[] args = null;
 				if (ps.Length == 1)
 				{
+					Type t = ps[0].ParameterType;
 					object v = value;
-					if (v != null && !ps[0].ParameterType.IsInstanceOfType(v)) v = Convert.ChangeType(v, ps[0].ParameterType);
-					if (v == null && ps[0].ParameterType.IsValueType) v = Activator.CreateInstance(ps[0].ParameterType);
+					if (v != null && !t.IsInstanceOfType(v)) v = Convert.ChangeType(v, t);
+					if (v == null && t.IsValueType) v = Activator.CreateInstance(t);
 					args = new object[] { v };
 				}
 				return m.Invoke(target, args);
@@ -101,55 +94,45 @@ namespace UnityEngine
 			catch (Exception e) { Debug.LogException(e); }
 			return null;
 		}
-		internal static bool Call(MonoBehaviour mb, string name) { return Call(mb, name, null); }
+		// A message returning IEnumerator (e.g. IEnumerator Start) runs as a coroutine, as in Unity.
 		internal static bool Call(MonoBehaviour mb, string name, object value)
 		{
 			MethodInfo m = FindMethod(mb.GetType(), name, value);
 			if (m == null) return false;
 			object r = Invoke(mb, m, value);
-			if (name == "Start" && r is IEnumerator) mb.StartCoroutine((IEnumerator)r);
+			if (r is IEnumerator && mb.go.activeInHierarchy) mb.StartCoroutine((IEnumerator)r);
 			return true;
 		}
+		// SendMessage: every script on an active object, enabled or not (Unity skips inactive objects).
 		internal static bool SendMessageTo(GameObject go, string name, object value)
 		{
-			if (go == null || go.destroyed || !go.activeInHierarchy) return false;
+			if (go == null || !go.activeInHierarchy) return false;
 			bool got = false;
 			foreach (Component c in go.components.ToArray())
-			{
-				MonoBehaviour mb = c as MonoBehaviour;
-				if (mb == null || mb.destroyed) continue;
-				MethodInfo m = FindMethod(mb.GetType(), name, value);
-				if (m == null) continue;
-				got = true;
-				object r = Invoke(mb, m, value);
-				if (r is IEnumerator && go.activeInHierarchy) mb.StartCoroutine((IEnumerator)r);
-			}
+				if (c is MonoBehaviour && !c.destroyed) got |= Call((MonoBehaviour)c, name, value);
 			return got;
 		}
-		static void Broadcast(string name, object value, bool liveOnly)
+		internal static void SendToAll(string name, object value)
 		{
 			foreach (MonoBehaviour mb in behaviours.ToArray())
-				if (!mb.destroyed && (liveOnly ? mb.live : mb.go.activeInHierarchy)) Call(mb, name, value);
+				if (!mb.destroyed && mb.go.activeInHierarchy) Call(mb, name, value);
 		}
-		internal static void SendToAll(string name, object value) { Broadcast(name, value, false); }
 
-		// ---- types by name ----
-		internal static bool IsTypeNamed(Type t, string name)
-		{
-			for (; t != null; t = t.BaseType) if (t.Name == name || t.FullName == name) return true;
-			return false;
-		}
 		internal static Type FindType(string name)
 		{
 			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
 			{
-				Type t = a.GetType(name, false);
-				if (t != null) return t;
-				t = a.GetType("UnityEngine." + name, false);
+				Type t = a.GetType(name, false) ?? a.GetType("UnityEngine." + name, false);
 				if (t != null) return t;
 			}
 			return null;
 		}
+		internal static bool IsTypeNamed(Type t, string name)
+		{
+			for (; t != null; t = t.BaseType) if (t.Name == name) return true;
+			return false;
+		}
+		// A name, or a path whose tail is a/b; a leading "/" anchors it at a root.
 		internal static bool MatchesPath(GameObject go, string name)
 		{
 			if (name.IndexOf('/') < 0) return go.name == name;
@@ -163,22 +146,19 @@ namespace UnityEngine
 			return !name.StartsWith("/") || t == null;
 		}
 
-		// ---- frames ----
+		// ---- one frame of Time.deltaTime ----
 		internal static void Frame()
 		{
 			Time.Advance();
 			Input.BeginFrame();
 			foreach (MonoBehaviour mb in behaviours.ToArray())
-				if (mb.live && !mb.started && !mb.destroyed) { mb.started = true; Call(mb, "Start"); }
-			ForLive("FixedUpdate");
+				if (mb.live && !mb.started && !mb.destroyed) { mb.started = true; Call(mb, "Start", null); }
 			RunCoroutines(true);
 			ForLive("Update");
 			RunInvokes();
 			RunCoroutines(false);
 			foreach (Animation a in animations.ToArray()) a.Tick();
 			ForLive("LateUpdate");
-			for (int i = 0; i < delayedDestroys.Count; i++)
-				if (delayedDestroys[i].Key <= Time.time + 0.0001f) { destroyQueue.Add(delayedDestroys[i].Value); delayedDestroys.RemoveAt(i--); }
 			while (destroyQueue.Count > 0)
 			{
 				Object o = destroyQueue[0];
@@ -192,11 +172,7 @@ namespace UnityEngine
 		static void ForLive(string name)
 		{
 			foreach (MonoBehaviour mb in behaviours.ToArray())
-			{
-				if (!mb.live || !mb.started || mb.destroyed) continue;
-				if (Methods(mb.GetType(), name).Length == 0) continue;
-				Call(mb, name);
-			}
+				if (mb.live && mb.started && !mb.destroyed && Methods(mb.GetType(), name).Length > 0) Call(mb, name, null);
 		}
 		static void RunCoroutines(bool fixedPhase)
 		{
@@ -207,19 +183,19 @@ namespace UnityEngine
 			foreach (Invocation i in invokes.ToArray())
 			{
 				if (!invokes.Contains(i) || i.frame >= Time.frameCount || i.at > Time.time + 0.0001f) continue;
-				if (!i.owner) { invokes.Remove(i); continue; }
-				if (i.rate >= 0f) i.at += Math.Max(i.rate, Time.deltaTime); else invokes.Remove(i);
-				MethodInfo m = FindMethod(i.owner.GetType(), i.method, null);
-				if (m == null) Debug.LogError("Trying to Invoke method: " + i.owner.GetType().Name + "." + i.method + " couldn't be called.");
-				else Invoke(i.owner, m, null);
+				invokes.Remove(i);
+				if (!i.owner) continue;
+				if (!Call(i.owner, i.method, null)) Debug.LogError("Trying to Invoke method: " + i.owner.GetType().Name + "." + i.method + " couldn't be called.");
 			}
 		}
 
-		// ---- destroy ----
+		// ---- destroy: OnDisable, OnDestroy, children first ----
 		internal static void DestroyNow(Object obj)
 		{
 			if (ReferenceEquals(obj, null) || obj.destroyed) return;
 			GameObject go = obj as GameObject;
+			Component comp = obj as Component;
+			if (comp is Transform) go = comp.gameObject;
 			if (go != null)
 			{
 				foreach (Transform c in go.transform.children.ToArray()) DestroyNow(c.gameObject);
@@ -229,9 +205,7 @@ namespace UnityEngine
 				objects.Remove(go);
 				return;
 			}
-			Component comp = obj as Component;
-			if (comp is Transform) { DestroyNow(comp.gameObject); return; }
-			if (comp != null) { DestroyComponent(comp); if (comp.go != null) comp.go.components.Remove(comp); return; }
+			if (comp != null) { DestroyComponent(comp); comp.go.components.Remove(comp); return; }
 			obj.destroyed = true;
 		}
 		static void DestroyComponent(Component c)
@@ -239,8 +213,8 @@ namespace UnityEngine
 			MonoBehaviour mb = c as MonoBehaviour;
 			if (mb != null)
 			{
-				if (mb.live) { mb.live = false; Call(mb, "OnDisable"); }
-				if (mb.awoken) Call(mb, "OnDestroy");
+				if (mb.live) { mb.live = false; Call(mb, "OnDisable", null); }
+				if (mb.awoken) Call(mb, "OnDestroy", null);
 				StopCoroutines(mb);
 				invokes.RemoveAll(i => i.owner == (object)mb);
 				behaviours.Remove(mb);
@@ -249,7 +223,7 @@ namespace UnityEngine
 			c.destroyed = true;
 		}
 
-		// ---- levels ----
+		// ---- levels: destroy what is not kept, build the scene with messages held back, then Awake/OnEnable ----
 		internal static void LoadLevelNow(int index)
 		{
 			KeyValuePair<string, Action> scene;
@@ -266,7 +240,6 @@ namespace UnityEngine
 			finally { suspend--; }
 			foreach (GameObject go in objects.ToArray())
 				if (!go.destroyed && go.transform.parentT == null) RefreshTree(go.transform);
-			Broadcast("OnLevelWasLoaded", index, false);
 		}
 		internal static int LevelIndex(string name)
 		{

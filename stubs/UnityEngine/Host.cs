@@ -20,22 +20,15 @@ namespace UnityEngine
 			Engine.scenes[index] = new KeyValuePair<string, Action>(name, build);
 		}
 
-		// Marks a GameObject (and its children) as a prefab asset: out of the scene, no messages, kept across loads; Instantiate makes live copies.
-		public static GameObject Prefab(GameObject go)
-		{
-			go.transform.SetParentRaw(null);
-			go.isAsset = true;
-			Engine.Refresh(go);
-			return go;
-		}
+		// A bundle's asset: a prefab out of the scene (never active, never found, kept across loads); Instantiate makes live copies.
+		// Its Animation gets a blank clip, and plays any clip name asked for.
 		internal static GameObject MakePrefab(GameObject go, string[] componentTypes)
 		{
-			Prefab(go);
+			go.isAsset = true;
 			foreach (string name in componentTypes)
 			{
 				Type t = Engine.FindType(name);
 				if (t == null || !typeof(Component).IsAssignableFrom(t)) { Debug.LogWarning("AssetBundle: no component type " + name); continue; }
-				if (t == typeof(Transform)) continue;
 				Component c = go.AddComponent(t);
 				if (c is Animation) { ((Animation)c).placeholder = true; ((Animation)c).clip = new AnimationClip { name = "Default" }; }
 			}

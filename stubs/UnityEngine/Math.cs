@@ -24,6 +24,7 @@ namespace UnityEngine
 		public static Vector3 up { get { return new Vector3(0, 1, 0); } }
 		public static Vector3 forward { get { return new Vector3(0, 0, 1); } }
 		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
+		public void Normalize() { float m = magnitude; this = m > 1e-5f ? this / m : zero; }
 		public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
 		public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
 		// Positions only: a straight line is near enough for the scripts' eased moves.
@@ -72,6 +73,10 @@ namespace UnityEngine
 	{
 		public float x, y, width, height;
 		public Rect(float left, float top, float width, float height) { x = left; y = top; this.width = width; this.height = height; }
+		public static bool operator ==(Rect a, Rect b) { return a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height; }
+		public static bool operator !=(Rect a, Rect b) { return !(a == b); }
+		public override bool Equals(object o) { return o is Rect && this == (Rect)o; }
+		public override int GetHashCode() { return x.GetHashCode() ^ y.GetHashCode() ^ width.GetHashCode() ^ height.GetHashCode(); }
 	}
 
 	public struct Bounds

@@ -1,5 +1,4 @@
 // Stand-in for Unity 4's PlayerPrefs: kept in playerprefs.json under Application.persistentDataPath (read at first use, written on each change).
-using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -13,6 +12,7 @@ namespace UnityEngine
 		static string loadedFrom;
 		static readonly object gate = new object();
 
+		// Read again when SMALLTHINGS_DATA names another folder (in-process tests).
 		static Dictionary<string, string[]> Prefs()
 		{
 			string file = Path.Combine(Application.persistentDataPath, "playerprefs.json");
@@ -50,7 +50,7 @@ namespace UnityEngine
 		public static void DeleteAll() { lock (gate) { Prefs().Clear(); Save(); } }
 		public static void Save()
 		{
-			lock (gate) File.WriteAllText(Path.Combine(Application.persistentDataPath, "playerprefs.json"), JsonSerializer.Serialize(Prefs()));
+			lock (gate) File.WriteAllText(loadedFrom ?? Path.Combine(Application.persistentDataPath, "playerprefs.json"), JsonSerializer.Serialize(Prefs()));
 		}
 	}
 }

@@ -1,0 +1,92 @@
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+// Jobs 15, 18 and 19 of JOBS.md, driven through the start as a user drives it (StartRunner: a process of
+// its own, typed commands on standard input, a fresh data folder).
+public class StartJobTests {
+	const string SignUp = "wait 2\nclick Skip\nclick Confirm\nwait 3\n";
+
+	static string[] Screens(string output) {
+		MatchCollection found = Regex.Matches(output, "== screen ==(.*?)== end ==", RegexOptions.Singleline);
+		string[] screens = new string[found.Count];
+		for (int i = 0; i < found.Count; i++) screens[i] = found[i].Groups[1].Value;
+		return screens;
+	}
+
+	static string Run(string commands, string dataDir = null, string args = "") {
+		string output = StartRunner.Run(commands, dataDir, args);
+		Assert.DoesNotContain("EXCEPTION", output);
+		return output;
+	}
+
+	[Fact]
+	public void Job15_MenuButtonOpensAndClosesTheFooterMenuWithTheVersion() {
+		string[] screens = Screens(Run(SignUp + "show [Panel] Footer Menu\nclick [Button] Menu\nshow [Panel] Footer Menu\n"
+			+ "click [Button] Menu\nshow [Panel] Footer Menu\n"));
+		Assert.Equal(3, screens.Length);
+		Assert.DoesNotContain("[panel]", screens[0]);
+		Assert.Contains("version 1.1.1", screens[1]);
+		Assert.Contains("Tracker", screens[1]);
+		Assert.DoesNotContain("[panel]", screens[2]);
+	}
+
+	[Fact]
+	public void Job18_ConfigTxtIsReadIntoAyPrefsAtStart() {
+		string dir = StartRunner.NewDataDir();
+		File.WriteAllText(Path.Combine(dir, "config.txt"), "{\"data\":{\"server\":{\"server_name\":\"qa\",\"retries\":3}}}\n");
+		Run("", dir);
+		string prefs = File.ReadAllText(Path.Combine(dir, "playerprefs.json"));
+		Assert.Contains("\"server_name\":[\"string\",\"qa\"]", prefs);
+		Assert.Contains("\"retries\":[\"float\",\"3\"]", prefs);
+		Assert.Contains("server_name,STRING;retries,FLOAT", prefs);
+	}
+
+	[Fact]
+	public void ConfigTxtThatIsNotJsonSetsNothing() {
+		string dir = StartRunner.NewDataDir();
+		File.WriteAllText(Path.Combine(dir, "config.txt"), "server_name=qa\n");
+		Run("", dir);
+		string prefs = Path.Combine(dir, "playerprefs.json");
+		Assert.True(!File.Exists(prefs) || !File.ReadAllText(prefs).Contains("server_name"));
+	}
+
+	[Fact]
+	public void Job19_ShippedBundlesAndImagesAreCopiedAndLoaded() {
+		string dir = StartRunner.NewDataDir();
+		string output = Run(SignUp + "click [Button] stage1\nwait 3\nshow [Panel] Inside House\n", dir);
+		foreach (string file in new[] { "Lantabex/houses/stage1.unity3d", "Lantabex/houseprops/zw1_0.unity3d",
+				"Lantabex/lantabex/zw1.unity3d", "Lantabex/pinata/pinata1.unity3d", "Lantabex/pinata_sets/stage1.unity3d",
+				"Images/stage1_img.png", "Images/Iconpet1.png", "Images/nut.png" })
+			Assert.True(File.Exists(Path.Combine(dir, file)), file);
+		Assert.DoesNotContain("Unable to load", output);
+		Assert.DoesNotContain("[ImageLoader] error", output);
+		string house = Screens(output)[0];
+		Assert.Contains("Calvin", house);
+		Assert.Contains("0/5", house);   // the locked prop of zw1's floor, loaded from its bundle
+	}
+
+	[Fact]
+	public void AMissingBundleIsCopiedAgainButAnEditedOneIsKept() {
+		string dir = StartRunner.NewDataDir();
+		Run("", dir);
+		string house = Path.Combine(dir, "Lantabex/houses/stage1.unity3d");
+		string props = Path.Combine(dir, "Lantabex/houseprops/zw1_0.unity3d");
+		File.Delete(house);
+		File.WriteAllText(props, "edited: GameObject\n");
+		Run("", dir);
+		Assert.StartsWith("BackgroundTexture_0", File.ReadAllText(house));
+		Assert.Equal("edited: GameObject\n", File.ReadAllText(props));
+	}
+
+	[Fact]
+	public void ImagesAreOnlyCopiedIntoAMissingImagesFolder() {
+		string dir = StartRunner.NewDataDir();
+		Run(SignUp, dir);
+		File.Delete(Path.Combine(dir, "Images/stage1_img.png"));
+		string output = Run("wait 3\nshow [Panel] Map\n", dir);
+		Assert.False(File.Exists(Path.Combine(dir, "Images/stage1_img.png")));
+		Assert.Contains("ERROR: [ImageLoader] error fetching image from file://", output);
+		Assert.Contains("Maple House", Screens(output)[0]);
+	}
+}
