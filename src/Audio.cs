@@ -14,7 +14,7 @@ public static class Audio {
 	public static void ToggleMusic(bool on) {
 		PlayerPrefs.SetInt("PlayMusic", on ? 1 : 0);
 		PlayerPrefs.Save();
-		if (Camera.main != null && Camera.main.audio != null) Camera.main.audio.mute = !on;
+		Camera.main.audio.mute = !on;
 	}
 	
 	public static void ToggleSound(bool on) {

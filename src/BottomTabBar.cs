@@ -8,17 +8,17 @@ using System.Collections.Generic;
 public class BottomTabBar : MonoBehaviour {
 	
 	public UISprite TabPrefab;
-	public float Spacing = 30f;
 	
 	private List<UISprite> tabs = new List<UISprite>();
 	private List<int> states = new List<int>();
 	
 	private readonly Color notOwned = new Color(0.5f, 0.5f, 0.5f, 1f);
+	private const float spacing = 30f;
 	
 	public void CreateTabBar(int count) {
 		for (int i = 0; i < count; i++) {
 			UISprite tab = NGUITools.AddChild(gameObject, TabPrefab.gameObject).GetComponent<UISprite>();
-			tab.transform.localPosition = new Vector3((i - (count - 1) * 0.5f) * Spacing, 0f, 0f);
+			tab.transform.localPosition = new Vector3((i - (count - 1) * 0.5f) * spacing, 0f, 0f);
 			tabs.Add(tab);
 			states.Add(0);
 		}

@@ -143,7 +143,7 @@ public class CraftMenu : MonoBehaviour {
 	}
 	
 	void buy(int index) {
-		if (!Active || buyingItem != null) return;
+		if (buyingItem != null) return;		// one purchase at a time
 		
 		string id = ingredients[index];
 		if (DataStorage.db["currencies"]["Beanz"].Get<int>("balance") < DataStorage.db["game_world_ingredients"][id].Get<int>("price")) {

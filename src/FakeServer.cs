@@ -510,11 +510,13 @@ public class FakeServer : MonoBehaviour
         foreach (string itemID in params_items.GetKeys())
         {
             totalBeanz += params_items[itemID].Get<int>("amount");
+            string id = itemID.Split(',')[0];
+            string beanz = itemID.Contains("pet") ? "petbeanz" : "beanz";
 
-            js["user_game_world"][itemID].Set("type", params_items[itemID].Get<string>("type"));
+            js["user_game_world"][id].Set("type", params_items[itemID].Get<string>("type"));
 
-            js["user_game_world"][itemID]["currencies"]["beanz"].Set("balance", 0);
-            js["user_game_world"][itemID]["currencies"]["beanz"].Set("schedule", DataStorage.db["user_game_world_" + params_items[itemID].Get<string>("type").ToLower() + "s"][itemID]["currencies"]["beanz"].Get("schedule"));
+            js["user_game_world"][id]["currencies"][beanz].Set("balance", 0);
+            js["user_game_world"][id]["currencies"][beanz].Set("schedule", DataStorage.db["user_game_world_" + params_items[itemID].Get<string>("type").ToLower() + "s"][id]["currencies"][beanz].Get("schedule"));
         }
 
         js["currencies"]["Zoom"].Set("balance", zoomBalance + totalBeanz);

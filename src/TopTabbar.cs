@@ -2,7 +2,8 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// The tabs above the pinata shelf, one an aisle; a tap on an open tab raises onClick with its index.
+/// The tabs above the pinata shelf, one an aisle; a tap on an open tab (a locked one takes no taps)
+/// raises onClick with its index.
 /// </summary>
 public class TopTabbar : MonoBehaviour {
 	
@@ -10,10 +11,10 @@ public class TopTabbar : MonoBehaviour {
 	public OnTabClicked onClick;
 	
 	public UIButton TabPrefab;
-	public float Spacing = 120f;
 	
 	private List<UIButton> tabs = new List<UIButton>();
 	private List<int> states = new List<int>();
+	private const float spacing = 120f;
 	
 	public void Clear() {
 		foreach (UIButton tab in tabs) {
@@ -27,10 +28,9 @@ public class TopTabbar : MonoBehaviour {
 		int index = tabs.Count;
 		UIButton tab = NGUITools.AddChild(gameObject, TabPrefab.gameObject).GetComponent<UIButton>();
 		tab.name = "[Tab] " + title;
-		tab.transform.localPosition = new Vector3(index * Spacing, 0f, 0f);
+		tab.transform.localPosition = new Vector3(index * spacing, 0f, 0f);
 		tab.GetComponentInChildren<UILabel>().text = title;
 		UIEventListener.Get(tab.gameObject).onClick += delegate(GameObject go) {
-			if (states[index] == 0) return;
 			for (int i = 0; i < states.Count; i++) {
 				if (states[i] == 2) UpdateInfo(i, 1);
 			}

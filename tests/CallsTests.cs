@@ -27,14 +27,18 @@ public class CallsCliTests : IDisposable {
 	}
 
 	public void Dispose() {
-		CommandLineInterface.logCallback = savedLog;
-		var commands = (IDictionary) typeof(CommandLineInterface).GetField("_commands", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-		commands.Remove("say");
-		commands.Remove("half");
+		CommandLineInterface.logCallback = savedLog;                   // back to the first state: not initialised
+		foreach (string name in new[] { "_commands", "_conversions" }) ((IDictionary) Field(name).GetValue(null)).Clear();
+		Field("_initialized").SetValue(null, false);
+	}
+
+	static FieldInfo Field(string name) {
+		return typeof(CommandLineInterface).GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
 	}
 
 	[Fact]
 	public void Job20_echo_logs_and_help_lists_the_commands() {
+		Assert.True(CommandLineInterface.IsTypeSupported<string>());
 		Assert.Equal(CommandLineInterface.Result.SUCCESS, CommandLineInterface.ProcessCommand("echo hello"));
 		Assert.Equal("hello", logged.Last());
 		Assert.Equal(CommandLineInterface.Result.SUCCESS, CommandLineInterface.ProcessCommand("help"));
@@ -180,7 +184,7 @@ public class CallsExceptionTests : IDisposable {
 		var catcher = new AyExceptionCatcher(reports.Add, "run-8");
 		Debug.Log("fine");
 		Debug.LogWarning("careful");
-		Assert.Empty(reports.Where(r => r.message == "fine" || r.message == "careful"));
+		Assert.DoesNotContain(reports, r => r.message == "fine" || r.message == "careful");
 		int quitsBefore = QuitCount();
 		Debug.LogException(new InvalidOperationException("bad"));
 		Debug.LogException(new InvalidOperationException("worse"));
@@ -261,6 +265,49 @@ public class CallsUtilTests {
 		Assert.Equal("The quick\nbrown fox\njumps over the\nlazy dog", BelvaviaUtil.FormatMessage("The quick brown fox\njumps over the lazy dog", 15));
 		Assert.Equal("Hello there", BelvaviaUtil.FormatMessage("Hello there"));
 		Assert.Equal(string.Empty, BelvaviaUtil.FormatMessage(null));
+	}
+
+	[Fact]
+	public void EmailOrKikPrompt_offers_KIK_IT_and_E_MAIL_which_opens_a_mail() {
+		GameObject box = new GameObject("[Panel] Message");             // MenuManager.MessageBoxPrefab: an inactive template
+		box.SetActive(false);
+		MessageBox template = box.AddComponent<MessageBox>();
+		template.MessageText = Child<LabelStroke>(box, "Text");
+		template.CloseButton = Button(box, "[Button] Close Message");
+		template.Button1 = Button(box, "[Button] Message Left");
+		template.Button2 = Button(box, "[Button] Message Right");
+		template.Button1Text = Child<LabelStroke>(template.Button1.gameObject, "Text");
+		template.Button2Text = Child<LabelStroke>(template.Button2.gameObject, "Text");
+		MenuManager savedIns = MenuManager.Ins;
+		MenuManager menus = new GameObject("MenuManager").AddComponent<MenuManager>();
+		menus.enabled = false;                                          // its Start (camera, harvest) is not part of this
+		menus.MessageBoxPrefab = box.transform;
+		try {
+			BelvaviaUtil.EmailOrKikPrompt("Share your readings with your parents?", subject: "My readings", body: "5.5 today");
+			Host.Frame();
+			MessageBox shown = menus.GetComponentInChildren<MessageBox>();
+			Assert.Equal(new[] { "Share your readings with\nyour parents?", "KIK IT", "E-MAIL" },
+				new[] { shown.MessageText.text, shown.Button1Text.text, shown.Button2Text.text });
+			Host.Execute("click [Button] Message Right");
+			Assert.Contains("OPENURL: mailto:?subject=My%20readings&body=5.5%20today", Host.Output.ToArray());
+			Assert.Equal(new Vector3(1000, 1000, 1000), shown.transform.position);
+		} finally {
+			MenuManager.Ins = savedIns;
+			UnityEngine.Object.Destroy(menus.gameObject);
+			UnityEngine.Object.Destroy(box);
+			Host.Frame();
+		}
+	}
+
+	static T Child<T>(GameObject parent, string name) where T : Component {
+		var go = new GameObject(name);
+		go.transform.parent = parent.transform;
+		return go.AddComponent<T>();
+	}
+
+	static Transform Button(GameObject parent, string name) {
+		Child<MeshRenderer>(parent, name).gameObject.AddComponent<BoxCollider>();
+		return parent.transform.Find(name);
 	}
 
 	[Fact]

@@ -18,6 +18,7 @@ public class HouseRuleTests : IDisposable {
 	public HouseRuleTests() {
 		Environment.SetEnvironmentVariable("SMALLTHINGS_DATA", dataDir);   // one file for all: DataStorage saves on the thread pool
 		DataStorage.initialize("SmallThings.json");
+		DataStorage.ResetDB();
 		JSObject file = JSObject.FromJSON(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "game_world.json")));
 		foreach (string id in file["game_world"]["ingredients"].GetKeys())          // as the stand-in gives a new user
 			if (!file["new_user"]["user_game_world"].Has(id)) file["new_user"]["user_game_world"][id].Set("id", id).Set("type", "Ingredient").Set("quantity", 0).Set("progress", "available");
@@ -101,9 +102,11 @@ public class HouseRuleTests : IDisposable {
 
 	[Fact]
 	public void A_harvest_pays_its_beanz_in_gold_and_empties_what_was_harvested() {
-		JSObject answer = Send("batch_harvest", "items_json", "{\"zw1_placeable1\":{\"type\":\"Placeable\",\"amount\":10},\"zw1\":{\"type\":\"Character\",\"amount\":15}}");
+		JSObject answer = Send("batch_harvest", "items_json", "{\"zw1_placeable1\":{\"type\":\"Placeable\",\"amount\":10},\"zw1\":{\"type\":\"Character\",\"amount\":15},"
+			+ "\"zw1,pet\":{\"type\":\"Character\",\"amount\":5}}");                 // the monster's pet, as Harvest names it
 		Assert.False(answer.Has("error"));
-		Assert.Equal(100 + 25, Balance("Zoom"));
+		Assert.Equal(100 + 30, Balance("Zoom"));
+		Assert.False(db["user_game_world_characters"].Has("zw1,pet"));
 		Assert.Equal(0, db["user_game_world_placeables"]["zw1_placeable1"]["currencies"]["beanz"].Get<int>("balance"));
 		Assert.Equal(0, db["user_game_world_characters"]["zw1"]["currencies"]["beanz"].Get<int>("balance"));
 	}

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using Xunit;
 
 // Jobs 1, 2 and 17 of JOBS.md: sign-up against the game server stand-in, the returning start and the
@@ -25,17 +26,21 @@ public class ServerJobTests {
 	}
 
 	[Fact]
-	public void Job1_EmptyEmailIsRefused_SkipCreatesTheAccountAndOpensTheMap() {
+	public void Job1_EmptyOrMalformedEmailIsRefused_SkipCreatesTheAccountAndOpensTheMap() {
 		string dir = StartRunner.NewDataDir();
-		string output = StartRunner.Run(Splash + "click Sign Up\nshow\nclick Okay\nclick Skip\nshow\n" + GameOpens, dir);
+		string output = StartRunner.Run(Splash + "click Sign Up\nshow\nclick [Button] Okay\ntype Email kid@\nclick Sign Up\nshow\n"
+			+ "click [Button] Okay\nclick Skip\nshow\n" + GameOpens, dir);
 		List<string> screens = Screens(output);
 		NoException(output);
 		Assert.Contains("[Panel] Register", screens[0]);
-		Assert.Contains("Login Problem!", screens[1]);
-		Assert.Contains("Please enter an email address!", screens[1]);
-		Assert.Contains("End User License Agreement", screens[2]);
-		Assert.Contains("[panel] [Panel] Map", screens[3]);
-		Assert.DoesNotContain("[Panel] Register", screens[3]);
+		foreach (string refused in new[] { screens[1], screens[2] }) {
+			Assert.Contains("Login Problem!", refused);
+			Assert.Contains("Please enter an email address!", refused);
+			Assert.DoesNotContain("End User License Agreement", refused);
+		}
+		Assert.Contains("End User License Agreement", screens[3]);
+		Assert.Contains("[panel] [Panel] Map", screens[4]);
+		Assert.DoesNotContain("[Panel] Register", screens[4]);
 
 		JsonElement db = Db(dir);
 		Assert.False(string.IsNullOrEmpty(db.GetProperty("user").GetProperty("signed_request").GetString()));
@@ -43,24 +48,19 @@ public class ServerJobTests {
 		Assert.Equal(500, db.GetProperty("currencies").GetProperty("Beanz").GetProperty("balance").GetInt32());
 		Assert.Equal(100, db.GetProperty("currencies").GetProperty("Zoom").GetProperty("balance").GetInt32());
 		Assert.Equal("unlocked", db.GetProperty("user_game_world_stages").GetProperty("stage1").GetProperty("progress").GetString());
-		Assert.Equal(2, db.GetProperty("game_world_stages").EnumerateObject().Count());
+		Assert.Equal("hidden", db.GetProperty("user_game_world_stages").GetProperty("stage2").GetProperty("progress").GetString());
 		Assert.Equal(8, db.GetProperty("game_world_pinatas").EnumerateObject().Count());
+		// the first start's adherence point made every prop harvestable
+		Assert.True(db.GetProperty("user_game_world_placeables").GetProperty("zw1_placeable1").GetProperty("harvestable_cl").GetBoolean());
 		foreach (string flag in new[] { "game_world", "user_game_world", "user", "globals" })
 			Assert.Equal(1, db.GetProperty("timestamps").GetProperty(flag).GetInt32());
-	}
-
-	[Fact]
-	public void Job1_MalformedEmailIsRefused() {
-		string output = StartRunner.Run(Splash + "type Email kid@\nclick Sign Up\nshow\n");
-		Assert.Contains("Please enter an email address!", Screens(output)[1]);
-		Assert.DoesNotContain("End User License Agreement", Screens(output)[1]);
 	}
 
 	[Fact]
 	public void Job2_ReturningStartOpensTheGameWithoutAnAccountRequest() {
 		string dir = StartRunner.NewDataDir();
 		string first = StartRunner.Run(Splash + "type Email kid@example.com\nclick Sign Up\n" + GameOpens, dir);
-		Assert.Contains("create_account", first);
+		Assert.Contains("create_account.json", first);
 		string signedRequest = Db(dir).GetProperty("user").GetProperty("signed_request").GetString();
 
 		string second = StartRunner.Run("wait 8\nshow\n", dir);
@@ -77,15 +77,13 @@ public class ServerJobTests {
 		string dir = StartRunner.NewDataDir();
 		StartRunner.Run(Splash + "click Skip\n" + GameOpens, dir);
 		string queue = Path.Combine(dir, "AnalyticsQueue.dat");
-		// an event left over from an earlier start that could not reach the server
-		File.WriteAllText(queue, "{\"baseData\":{\"api_version\":\"1.0\",\"action\":\"TRACKING\",\"object_type\":\"BLOOD_GLUCOSE\",\"object_name\":\"99\"},\"metadata\":{}}\n");
+		// an event left from an earlier start that could not reach the server
+		File.WriteAllText(queue, "{\"baseData\":{\"api_version\":\"1.0\",\"action\":\"TRACKING\",\"object_name\":\"99\"},\"metadata\":{}}\n");
 
-		string output = StartRunner.Run("wait 8\n" + SaveEntry, dir);
+		// job 10's glucose entry: Save queues an analytics event and sends the queue
+		string output = StartRunner.Run("wait 8\nclick [Button] Menu\nclick [Button] Tracker\ntype GlucoseInput 123\nclick ActionButton\nwait 2\n", dir);
 		NoException(output);
-		Assert.Contains("analytics", output);
+		Assert.Single(Regex.Matches(output, "analytics.json -> "));
 		Assert.Equal(string.Empty, File.ReadAllText(queue).Trim());
 	}
-
-	// Job 10's glucose entry: its Save queues and sends an analytics event.
-	const string SaveEntry = "click Menu\nclick Tracker\ntype Glucose 123\nclick Breakfast\nclick Save\nwait 2\n";
 }
