@@ -9,6 +9,7 @@ static class GameScene {
 		Begin();
 		Cam("Main Camera", "MainCamera").gameObject.AddComponent<AudioSource>();
 		Go("[FakeServer]", null, typeof(FakeServer));
+		Go("[InitConfig]", null, typeof(InitConfig)); // read again here: a new user's sign-up clears the prefs
 		Go("[BeanzIncrementer]", null, typeof(BeanzIncrementer));
 		UIPanelManager tracker = Manager("[PanelManager] Tracker");
 		Tracker(tracker);

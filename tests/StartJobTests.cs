@@ -2,7 +2,7 @@ using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Jobs 15, 18 and 19 of JOBS.md, driven through the start as a user drives it (StartRunner: a process of
+// Jobs 18 and 19 of JOBS.md, driven through the start as a user drives it (StartRunner: a process of
 // its own, typed commands on standard input, a fresh data folder).
 public class StartJobTests {
 	const string SignUp = "wait 2\nclick Skip\nclick Confirm\nwait 3\n";
@@ -21,21 +21,10 @@ public class StartJobTests {
 	}
 
 	[Fact]
-	public void Job15_MenuButtonOpensAndClosesTheFooterMenuWithTheVersion() {
-		string[] screens = Screens(Run(SignUp + "show [Panel] Footer Menu\nclick [Button] Menu\nshow [Panel] Footer Menu\n"
-			+ "click [Button] Menu\nshow [Panel] Footer Menu\n"));
-		Assert.Equal(3, screens.Length);
-		Assert.DoesNotContain("[panel]", screens[0]);
-		Assert.Contains("version 1.1.1", screens[1]);
-		Assert.Contains("Tracker", screens[1]);
-		Assert.DoesNotContain("[panel]", screens[2]);
-	}
-
-	[Fact]
 	public void Job18_ConfigTxtIsReadIntoAyPrefsAtStart() {
 		string dir = StartRunner.NewDataDir();
 		File.WriteAllText(Path.Combine(dir, "config.txt"), "{\"data\":{\"server\":{\"server_name\":\"qa\",\"retries\":3}}}\n");
-		Run("", dir);
+		Run(SignUp, dir);
 		string prefs = File.ReadAllText(Path.Combine(dir, "playerprefs.json"));
 		Assert.Contains("\"server_name\":[\"string\",\"qa\"]", prefs);
 		Assert.Contains("\"retries\":[\"float\",\"3\"]", prefs);

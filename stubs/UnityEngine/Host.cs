@@ -117,6 +117,7 @@ namespace UnityEngine
 			{
 				if (go.destroyed || !go.activeInHierarchy || !Engine.MatchesPath(go, name)) continue;
 				if (!needCollider) return go;
+				if (OffScreen(go)) continue;
 				Collider c = go.GetComponent<Collider>();
 				if (c != null && c.enabled) return go;
 			}
