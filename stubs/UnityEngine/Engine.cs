@@ -44,16 +44,16 @@ namespace UnityEngine
 			}
 			foreach (Transform child in t.children.ToArray()) RefreshTree(child);
 		}
-		static void StopCoroutines(MonoBehaviour mb)
+		internal static void StopCoroutines(MonoBehaviour mb)
 		{
 			foreach (Coroutine co in coroutines) if (co.owner == (object)mb) co.done = true;
 		}
 
 		// ---- messages by reflection (private methods too, the most derived first) ----
-		static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo[]> methodCache = new Dictionary<KeyValuePair<Type, string>, MethodInfo[]>();
+		static readonly Dictionary<(Type, string), MethodInfo[]> methodCache = new Dictionary<(Type, string), MethodInfo[]>();
 		static MethodInfo[] Methods(Type type, string name)
 		{
-			KeyValuePair<Type, string> key = new KeyValuePair<Type, string>(type, name);
+			(Type, string) key = (type, name);
 			MethodInfo[] found;
 			if (methodCache.TryGetValue(key, out found)) return found;
 			List<MethodInfo> list = new List<MethodInfo>();

@@ -24,7 +24,7 @@ namespace UnityEngine
 		}
 		public void StopAllCoroutines()
 		{
-			foreach (Coroutine c in Engine.coroutines) if (c.owner == (object)this) c.done = true;
+			Engine.StopCoroutines(this);
 		}
 
 		public void Invoke(string methodName, float time)

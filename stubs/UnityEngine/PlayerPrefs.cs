@@ -50,7 +50,7 @@ namespace UnityEngine
 		public static void DeleteAll() { lock (gate) { Prefs().Clear(); Save(); } }
 		public static void Save()
 		{
-			lock (gate) File.WriteAllText(loadedFrom ?? Path.Combine(Application.persistentDataPath, "playerprefs.json"), JsonSerializer.Serialize(Prefs()));
+			lock (gate) { string json = JsonSerializer.Serialize(Prefs()); File.WriteAllText(loadedFrom, json); }
 		}
 	}
 }
