@@ -225,8 +225,8 @@ public class HouseJobTests {
 		string dir = Account();
 		string output = StartRunner.Run("wait 4\n" + commands, dir, args);
 		Assert.DoesNotContain("EXCEPTION", output);
-		db = JSObject.FromJSON(File.ReadAllLines(Path.Combine(dir, "SmallThings.json"))[0]);
-		return output.Split("== screen ==").Skip(1).Select(s => s.Substring(0, s.IndexOf("== end =="))).ToArray();
+		db = StartRunner.Db(dir);
+		return StartRunner.Screens(output);
 	}
 
 	const string House = "click [Button] stage1\nwait 3\n";
@@ -337,7 +337,7 @@ public class HouseJobTests {
 		Assert.Contains("\"PlayMusic\":[\"int\",\"1\"]", File.ReadAllText(Path.Combine(dir, "playerprefs.json")));
 		string output = StartRunner.Run(options + "click [Button] Reset Account\nshow\nclick [Button] Okay\nwait 4\nshow\n", dir);
 		Assert.Contains("Do you want to reset your account?", output);
-		Assert.Contains("[panel] [Panel] Register", output.Substring(output.LastIndexOf("== screen ==")));
+		Assert.Contains("[panel] [Panel] Register", StartRunner.Screens(output).Last());
 		Assert.False(File.Exists(Path.Combine(dir, "SmallThings.json")));
 	}
 

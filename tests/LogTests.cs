@@ -32,7 +32,7 @@ public class LogJobTests {
 		Assert.Matches("5\\.67\\s+Glucose\\s+mmol/L\\s+Pre-Lunch\\s+.*\\s+after soccer", output);
 		Assert.Contains("\"object_type\":\"BLOOD_GLUCOSE\",\"object_name\":\"5.67\"", output);   // the analytics event
 		Assert.Contains("Discard Entry?", output);
-		JSObject pinatas = JSObject.FromJSON(File.ReadAllLines(Path.Combine(dir, "SmallThings.json"))[0])["user_game_world_pinatas"];
+		JSObject pinatas = StartRunner.Db(dir)["user_game_world_pinatas"];
 		Assert.Equal(2, pinatas.GetKeys().Cast<string>().Sum(id => pinatas[id].Get<int>("quantity")));   // the adherence award: one pinata more
 		string history = File.ReadAllText(Path.Combine(dir, "LogHistory.json"));
 		Assert.Contains("\"glucose\":\"5.67\",\"tag\":\"Pre-Lunch\",\"note\":\"after soccer\",\"date\":\"" + DateTime.Now.ToString("yyyy-MM-dd") + "T08:30:00", history);   // a typed time keeps the day

@@ -12,11 +12,6 @@ public class ServerJobTests {
 	const string Splash = "wait 3\nshow\n";
 	const string GameOpens = "click Confirm\nwait 8\nshow\n";
 
-	// The screens `show` printed, in order.
-	static List<string> Screens(string output) {
-		return output.Split("== screen ==").Skip(1).Select(s => s.Substring(0, s.IndexOf("== end =="))).ToList();
-	}
-
 	static JsonElement Db(string dir) {
 		return JsonDocument.Parse(File.ReadAllLines(Path.Combine(dir, "SmallThings.json"))[0]).RootElement;
 	}
@@ -30,7 +25,7 @@ public class ServerJobTests {
 		string dir = StartRunner.NewDataDir();
 		string output = StartRunner.Run(Splash + "click Sign Up\nshow\nclick [Button] Okay\ntype Email kid@\nclick Sign Up\nshow\n"
 			+ "click [Button] Okay\nclick Skip\nshow\n" + GameOpens, dir);
-		List<string> screens = Screens(output);
+		string[] screens = StartRunner.Screens(output);
 		NoException(output);
 		Assert.Contains("[Panel] Register", screens[0]);
 		foreach (string refused in new[] { screens[1], screens[2] }) {
@@ -68,7 +63,7 @@ public class ServerJobTests {
 		Assert.DoesNotContain("create_account", second);
 		Assert.DoesNotContain("timestamps.json", second);
 		Assert.DoesNotContain("[Panel] Register", second);
-		Assert.Contains("[panel] [Panel] Map", Screens(second).Last());
+		Assert.Contains("[panel] [Panel] Map", StartRunner.Screens(second).Last());
 		Assert.Equal(signedRequest, Db(dir).GetProperty("user").GetProperty("signed_request").GetString());
 	}
 

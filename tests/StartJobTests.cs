@@ -1,18 +1,10 @@
 using System.IO;
-using System.Text.RegularExpressions;
 using Xunit;
 
 // Jobs 18 and 19 of JOBS.md, driven through the start as a user drives it (StartRunner: a process of
 // its own, typed commands on standard input, a fresh data folder).
 public class StartJobTests {
 	const string SignUp = "wait 2\nclick Skip\nclick Confirm\nwait 3\n";
-
-	static string[] Screens(string output) {
-		MatchCollection found = Regex.Matches(output, "== screen ==(.*?)== end ==", RegexOptions.Singleline);
-		string[] screens = new string[found.Count];
-		for (int i = 0; i < found.Count; i++) screens[i] = found[i].Groups[1].Value;
-		return screens;
-	}
 
 	static string Run(string commands, string dataDir = null, string args = "") {
 		string output = StartRunner.Run(commands, dataDir, args);
@@ -50,7 +42,7 @@ public class StartJobTests {
 			Assert.True(File.Exists(Path.Combine(dir, file)), file);
 		Assert.DoesNotContain("Unable to load", output);
 		Assert.DoesNotContain("[ImageLoader] error", output);
-		string house = Screens(output)[0];
+		string house = StartRunner.Screens(output)[0];
 		Assert.Contains("Calvin", house);
 		Assert.Contains("0/5", house);   // the locked prop of zw1's floor, loaded from its bundle
 	}
@@ -76,6 +68,6 @@ public class StartJobTests {
 		string output = Run("wait 3\nshow [Panel] Map\n", dir);
 		Assert.False(File.Exists(Path.Combine(dir, "Images/stage1_img.png")));
 		Assert.Contains("ERROR: [ImageLoader] error fetching image from file://", output);
-		Assert.Contains("Maple House", Screens(output)[0]);
+		Assert.Contains("Maple House", StartRunner.Screens(output)[0]);
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 
 // Runs the start (Start.dll, built beside the tests) as its own process, the way a user does:
 // typed commands on standard input, a data folder of its own; returns everything it printed.
@@ -9,6 +10,16 @@ public static class StartRunner {
 		string dir = Path.Combine(Path.GetTempPath(), "smallthings-test-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
 		return dir;
+	}
+
+	// The screens `show` printed, in order.
+	public static string[] Screens(string output) {
+		return output.Split("== screen ==").Skip(1).Select(s => s.Substring(0, s.IndexOf("== end =="))).ToArray();
+	}
+
+	// The game's database (SmallThings.json) as the game saved it.
+	public static JSObject Db(string dataDir) {
+		return JSObject.FromJSON(File.ReadAllLines(Path.Combine(dataDir, "SmallThings.json"))[0]);
 	}
 
 	public static string Run(string commands, string dataDir = null, string args = "") {

@@ -43,15 +43,6 @@ namespace GameServer {
 			}
 		}
 
-		public static void Stop() {
-			lock (gate) {
-				if (listener == null) return;
-				listener.Close();
-				listener = null;
-				users.Clear();
-			}
-		}
-
 		static void Serve(object state) {
 			var http = (HttpListener)state;
 			while (http.IsListening) {
@@ -73,7 +64,7 @@ namespace GameServer {
 			string name = path.Substring(path.LastIndexOf('/') + 1);
 			Dictionary<string, string> form = ReadForm(request);
 			string signedRequest;
-			if (!form.TryGetValue("signedRequest", out signedRequest)) form.TryGetValue("signed_request", out signedRequest);
+			form.TryGetValue("signed_request", out signedRequest);
 			User user = null;
 			if (signedRequest != null) users.TryGetValue(signedRequest, out user);
 
@@ -139,27 +130,14 @@ namespace GameServer {
 			return (signature + "." + payload).Replace('+', '-').Replace('/', '_').Replace("=", "");
 		}
 
-		// Form fields of a POST (urlencoded or multipart) and of the query string.
+		// Form fields of a POST (urlencoded) and of the query string.
 		static Dictionary<string, string> ReadForm(HttpListenerRequest request) {
 			var form = new Dictionary<string, string>();
 			string body = request.HasEntityBody ? new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd() : string.Empty;
-			string type = request.ContentType ?? string.Empty;
-			if (type.StartsWith("multipart/form-data")) {
-				string boundary = "--" + type.Substring(type.IndexOf("boundary=") + 9).Trim('"');
-				foreach (string part in body.Split(boundary)) {
-					int nameAt = part.IndexOf("name=");
-					int valueAt = part.IndexOf("\r\n\r\n");
-					if (nameAt < 0 || valueAt < 0) continue;
-					string key = part.Substring(nameAt + 5).Split(';', '\r')[0].Trim('"');
-					string value = part.Substring(valueAt + 4);
-					form[key] = value.EndsWith("\r\n") ? value.Substring(0, value.Length - 2) : value;
-				}
-			} else {
-				body = request.Url.Query.TrimStart('?') + "&" + body;
-				foreach (string pair in body.Split('&')) {
-					int eq = pair.IndexOf('=');
-					if (eq > 0) form[WebUtility.UrlDecode(pair.Substring(0, eq))] = WebUtility.UrlDecode(pair.Substring(eq + 1));
-				}
+			body = request.Url.Query.TrimStart('?') + "&" + body;
+			foreach (string pair in body.Split('&')) {
+				int eq = pair.IndexOf('=');
+				if (eq > 0) form[WebUtility.UrlDecode(pair.Substring(0, eq))] = WebUtility.UrlDecode(pair.Substring(eq + 1));
 			}
 			return form;
 		}
