@@ -19,9 +19,7 @@ public class HouseRuleTests : IDisposable {
 		Environment.SetEnvironmentVariable("SMALLTHINGS_DATA", dataDir);   // one file for all: DataStorage saves on the thread pool
 		DataStorage.initialize("SmallThings.json");
 		DataStorage.ResetDB();
-		JSObject file = JSObject.FromJSON(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "game_world.json")));
-		foreach (string id in file["game_world"]["ingredients"].GetKeys())          // as the stand-in gives a new user
-			if (!file["new_user"]["user_game_world"].Has(id)) file["new_user"]["user_game_world"][id].Set("id", id).Set("type", "Ingredient").Set("quantity", 0).Set("progress", "available");
+		JSObject file = JSObject.FromJSON(GameServer.Server.World().ToJsonString());   // what the stand-in gives a new user
 		DataStorage.parseData(JSObject.FromJSON("{\"timestamps\":{\"game_world\":1,\"user_game_world\":1,\"user\":1},\"game_world\":" + file["game_world"].ToJSON()
 			+ ",\"user_game_world\":" + file["new_user"]["user_game_world"].ToJSON() + ",\"currencies\":" + file["new_user"]["currencies"].ToJSON() + "}"), false);
 		server = new GameObject("server");

@@ -28,8 +28,7 @@ namespace GameServer {
 		public static string Start() {
 			lock (gate) {
 				if (listener != null) return url;
-				string file = Path.Combine(Path.GetDirectoryName(typeof(Server).Assembly.Location), "game_world.json");
-				world = JsonNode.Parse(File.ReadAllText(file)).AsObject();
+				World();
 				var probe = new TcpListener(IPAddress.Loopback, 0);
 				probe.Start();
 				int port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -40,6 +39,21 @@ namespace GameServer {
 				listener.Start();
 				new Thread(Serve) { IsBackground = true, Name = "GameServer" }.Start(listener);
 				return url;
+			}
+		}
+
+		// game_world.json: the game world and new_user, whose user_game_world gets a record for every ingredient,
+		// none bought yet (FakeServer counts a recipe's ingredients over these keys).
+		public static JsonObject World() {
+			lock (gate) {
+				if (world != null) return world;
+				string file = Path.Combine(Path.GetDirectoryName(typeof(Server).Assembly.Location), "game_world.json");
+				world = JsonNode.Parse(File.ReadAllText(file)).AsObject();
+				JsonObject owned = world["new_user"]["user_game_world"].AsObject();
+				foreach (var ingredient in world["game_world"]["ingredients"].AsObject())
+					if (!owned.ContainsKey(ingredient.Key))
+						owned[ingredient.Key] = new JsonObject { ["id"] = ingredient.Key, ["type"] = "Ingredient", ["quantity"] = 0, ["progress"] = "available" };
+				return world;
 			}
 		}
 
@@ -73,10 +87,6 @@ namespace GameServer {
 				user = new User { id = users.Count + 1 };
 				user.signedRequest = SignedRequest(user.id);
 				user.data = world["new_user"].DeepClone().AsObject();
-				// a record for every ingredient, none bought yet (FakeServer counts a recipe's ingredients over these keys)
-				foreach (var ingredient in world["game_world"]["ingredients"].AsObject())
-					if (!user.data["user_game_world"].AsObject().ContainsKey(ingredient.Key))
-						user.data["user_game_world"][ingredient.Key] = new JsonObject { ["id"] = ingredient.Key, ["type"] = "Ingredient", ["quantity"] = 0, ["progress"] = "available" };
 				users[user.signedRequest] = user;
 				return new JsonObject { ["data"] = new JsonObject { ["user_id"] = user.id, ["signed_request"] = user.signedRequest } };
 			case "timestamps.json":
