@@ -5,14 +5,10 @@ using UnityEngine;
 public class UIAnimatedSprite : MonoBehaviour {
 	public int frames = 3;
 
-	int curFrame;
-	bool playing;
-
+	// nothing is drawn, so neither the frame shown nor playing is kept
 	public void SetCurFrame(int frame) {
-		curFrame = Mathf.Clamp(frame, 0, frames > 0 ? frames - 1 : 0);
 	}
 
 	public void Stop() {
-		playing = false;
 	}
 }

@@ -6,7 +6,6 @@ public class UIStateToggleBtn : MonoBehaviour {
 	public string[] states = { "On", "Off" };
 
 	[SerializeField] int curStateIndex;
-	[SerializeField] bool visible = true;
 
 	public string StateName {
 		get { return curStateIndex >= 0 && curStateIndex < states.Length ? states[curStateIndex] : string.Empty; }
@@ -17,7 +16,6 @@ public class UIStateToggleBtn : MonoBehaviour {
 	}
 
 	public void SetVisible(bool v) {
-		visible = v;
 		if (renderer != null) renderer.enabled = v;
 	}
 
