@@ -178,6 +178,12 @@ public class HouseRuleTests : IDisposable {
 		string given = db["user"]["metadata"].Get<string>("pinata_given");
 		Assert.StartsWith("pinata", given);
 		Assert.True(db["user_game_world_placeables"]["zw1_placeable2"].Get<bool>("harvestable_cl"));
+		string dir = HouseJobTests.Account();                                  // on a started account the third house opens with its four floors
+		DataStorage.db = StartRunner.Db(dir);
+		LantabexDebugTool.ToggleStage3();
+		Host.Frame(); Host.Frame();
+		File.WriteAllText(Path.Combine(dir, "SmallThings.json"), db.ToJSON());   // the game's own saves go to this test's folder
+		Assert.Matches("Inside House(?s:.)*Kip(?s:.)*Lulu(?s:.)*Milo(?s:.)*Nova", StartRunner.Screens(StartRunner.Run("wait 4\nclick [Button] stage3\nwait 3\nshow\n", dir))[0]);
 	}
 
 	[Fact]
@@ -208,7 +214,7 @@ public class HouseJobTests {
 		return dir;
 	});
 
-	static string Account() {
+	internal static string Account() {
 		string dir = StartRunner.NewDataDir();
 		foreach (string file in Directory.GetFiles(account.Value, "*", SearchOption.AllDirectories)) {
 			string to = Path.Combine(dir, Path.GetRelativePath(account.Value, file));

@@ -44,7 +44,7 @@ public class ServerJobTests {
 		Assert.Equal(100, db.GetProperty("currencies").GetProperty("Zoom").GetProperty("balance").GetInt32());
 		Assert.Equal("unlocked", db.GetProperty("user_game_world_stages").GetProperty("stage1").GetProperty("progress").GetString());
 		Assert.Equal("hidden", db.GetProperty("user_game_world_stages").GetProperty("stage2").GetProperty("progress").GetString());
-		Assert.Equal(8, db.GetProperty("game_world_pinatas").EnumerateObject().Count());
+		Assert.Equal(12, db.GetProperty("game_world_pinatas").EnumerateObject().Count());
 		// the first start's adherence point made every prop harvestable
 		Assert.True(db.GetProperty("user_game_world_placeables").GetProperty("zw1_placeable1").GetProperty("harvestable_cl").GetBoolean());
 		foreach (string flag in new[] { "game_world", "user_game_world", "user", "globals" })
