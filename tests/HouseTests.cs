@@ -317,12 +317,14 @@ public class HouseJobTests {
 		JSObject db;
 		string buy = Tap("[Button] Buy Pinata");
 		string[] s = Play(House + "click [Button] Pinata\nwait 3\nclick [Button] Pinata Shelf\nwait 3\nshow [Panel] Buy Pinatas\n" + buy
-			+ "click [Toggle] Currency\n" + buy + buy + buy + "show\n", out db);
+			+ "swipe Pinatas left 3\nwait 1\nshow [Panel] Buy Pinatas\nswipe Pinatas right 2\nwait 1\n" + buy + "click [Toggle] Currency\n" + buy + buy + buy + "show\n", out db);
 		foreach (string text in new[] { "Aisle 1", "Aisle 2", "Star Pinata", "Big Pinata", "50 beanz / 50 gold" }) Assert.Contains(text, s[0]);
-		Assert.Contains("[panel] [Panel] Message(Clone)\n  " + LDB.Text("NotEnoughZoom"), s[1]);
-		Assert.Equal(450, db["currencies"]["Beanz"].Get<int>("balance"));
+		Assert.Contains("5000 beanz / 5000 gold", s[1]);                        // the fourth, Big Pinata
+		Assert.Contains("[panel] [Panel] Message(Clone)\n  " + LDB.Text("NotEnoughZoom"), s[2]);
+		Assert.Equal(400, db["currencies"]["Beanz"].Get<int>("balance"));
 		Assert.Equal(0, db["currencies"]["Zoom"].Get<int>("balance"));
-		Assert.Equal(1 + 3, db["user_game_world_pinatas"]["pinata1"].Get<int>("quantity"));
+		Assert.Equal(1 + 1, db["user_game_world_pinatas"]["pinata1"].Get<int>("quantity"));
+		Assert.Equal(1 + 2, db["user_game_world_pinatas"]["pinata2"].Get<int>("quantity"));   // the second, Gold Pinata
 	}
 
 	[Fact]

@@ -2,9 +2,11 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 // Runs the start (Start.dll, built beside the tests) as its own process, the way a user does:
-// typed commands on standard input, a data folder of its own; returns everything it printed.
+// typed commands on standard input, a data folder of its own; returns everything it printed but the screens'
+// "> " lines (what can be tapped there): the tests read the screen's text.
 public static class StartRunner {
 	public static string NewDataDir() {
 		string dir = Path.Combine(Path.GetTempPath(), "smallthings-test-" + Guid.NewGuid().ToString("N"));
@@ -34,7 +36,7 @@ public static class StartRunner {
 			process.StandardInput.Write(commands.Replace("\r", "") + "\nquit\n");
 			process.StandardInput.Close();
 			if (!process.WaitForExit(120000)) { process.Kill(true); throw new TimeoutException(output.Result); }
-			return output.Result + error.Result;
+			return Regex.Replace(output.Result, "\n  > [^\n]*", "") + error.Result;
 		}
 	}
 }

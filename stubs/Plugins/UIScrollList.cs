@@ -1,7 +1,8 @@
 // Stand-in for the EZ GUI-style UIScrollList the game uses: its items are GameObjects kept, in order, as
 // children of the list's object and laid out one cell apart by the list's UIGrid (added if missing).
 // Scrolling moves the nearest item index at once; the scroll takes its time (isScrolling meanwhile) and,
-// when it ends, the item-snapped delegates get the item scrolled to. Nothing is drawn or dragged.
+// when it ends, the item-snapped delegates get the item scrolled to. Nothing is drawn; a finger's swipe
+// (the start's `swipe` command) scrolls it by whole items.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -98,6 +99,11 @@ public class UIScrollList : MonoBehaviour {
 
 	public void AddItemSnappedDelegate(ItemSnappedDelegate del) {
 		itemSnapped += del;
+	}
+
+	// items > 0: the finger moved left, towards the later items.
+	void OnSwipe(int items) {
+		if (controlIsEnabled) ScrollListToIndex(mNearest + items, 0.5f);
 	}
 
 	void Update() {
