@@ -202,8 +202,11 @@ namespace UnityEngine
 				sb.Append("\n[panel] ").Append(go.name);
 				Labels(go.transform, true, sb, names);
 			}
-			if (name.Length == 0 && names.Count > 0) sb.Append("\n[no panel]");
-			foreach (GameObject go in reachable) if (name.Length == 0 && names.ContainsKey(go)) sb.Append("\n  > click ").Append(names[go]);
+			if (name.Length == 0 && names.Count > 0)   // Labels took out what it listed: the rest is under no panel
+			{
+				sb.Append("\n[no panel]");
+				foreach (GameObject go in reachable) if (names.ContainsKey(go)) sb.Append("\n  > click ").Append(names[go]);
+			}
 			sb.Append("\n== end ==");
 			Print(sb.ToString());
 		}
