@@ -8,6 +8,8 @@ public static class AyUtil
 {
     private static MonoBehaviour _dummyBehaviour = null;
 
+    public class DummyBehaviour : MonoBehaviour { }
+
     public static string FormatString_SecondsToMinutes(int numOfSeconds)
     {
         var seconds = numOfSeconds % 60;
@@ -59,7 +61,7 @@ public static class AyUtil
             if( _dummyBehaviour == null )
             {
                 GameObject aGameObject = new GameObject("AyUtil.DummyBehaviour");
-                _dummyBehaviour = aGameObject.AddComponent<MonoBehaviour>();
+                _dummyBehaviour = aGameObject.AddComponent<DummyBehaviour>();
                 MonoBehaviour.DontDestroyOnLoad(aGameObject);
             }
 

@@ -8,7 +8,7 @@ public static class Harvest {
     static JSObject param = new JSObject();
 
     public static void Initialise() {
-        mb = new GameObject("[batch_harvest]").AddComponent<MonoBehaviour>();
+        mb = new GameObject("[batch_harvest]").AddComponent<AyUtil.DummyBehaviour>();
     }
 
     static IEnumerator RequestDelay() {

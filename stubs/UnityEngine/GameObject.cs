@@ -76,6 +76,8 @@ namespace UnityEngine
 
 		public Component AddComponent(Type type)
 		{
+			// As in Unity: the base MonoBehaviour (or any abstract type) can't be added.
+			if (type.IsAbstract || type == typeof(MonoBehaviour)) { Debug.LogError("AddComponent with " + type.Name + " is not allowed. Create a class that derives from MonoBehaviour and add it instead."); return null; }
 			Component c = (Component)Activator.CreateInstance(type, true);
 			Attach(c);
 			foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
