@@ -117,6 +117,12 @@ public static class Analytics {
 					AyLog.LogError(obj.Get<string>("error"));
 				} 
 				else {
+					// keep what was not sent: the lines past those sent, with any queued while the request was out
+					int line = 0;
+					unsentAnalytics.Clear();
+					AyIO.ProcessEachLineFromFile(delegate(string json) {
+						if (line++ >= requestPayloads.Count) unsentAnalytics.Enqueue(JSObject.FromJSON(json));
+					}, Analytics._storageFileName);
 					Analytics.WriteObjectQueueToFile(unsentAnalytics, Analytics._storageFileName);
 				}
 			}, true);

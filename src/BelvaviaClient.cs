@@ -334,15 +334,14 @@ public static class BelvaviaClient {
 										anyInProgress = true;
 										break;
 									}
-
-									CheckProgress();
 								}
+								CheckProgress();
 
 								updateInProgress = anyInProgress;
 							});
 							break;
 						default:
-							if(PlayerPrefs.GetInt("LoggedIn",0) == 1) continue;
+							if(PlayerPrefs.GetInt("LoggedIn",0) == 1) { tsReqsInProgress[flag_key] = false; updateInProgress = tsReqsInProgress.ContainsValue(true); continue; }
 							Request req = new Request(flag_key, true);
 							req.IsOnlineData = false;
 							req.showLoadingSpinner = true;
@@ -356,9 +355,8 @@ public static class BelvaviaClient {
 										anyInProgress = true;
 										break;
 									}
-									
-									CheckProgress();
 								}
+								CheckProgress();
 
 								updateInProgress = anyInProgress;
 

@@ -18,6 +18,7 @@ public static class DataStorage {
 	public static JSObject db = null;
 	public static bool savingDB = false;
 	private static readonly object _fileLock = new object();
+	private static String dbToSave = null;
 
 	private static bool isReady = false;
 	
@@ -53,14 +54,12 @@ public static class DataStorage {
 				sr = new StreamReader(fileName);
 				String firstLine = sr.ReadLine();
 				db = JSObject.FromJSON(firstLine) ?? new JSObject();
-				sr.Close ();
-				if(DataStorage.onDatabaseReady != null){
-					DataStorage.onDatabaseReady();
-				}
 			} catch (Exception e) {
 				AyLog.LogError(e.ToString());
 				AyLog.LogError("Could not load DB file");
 				db = new JSObject();
+			} finally {
+				if (sr != null) sr.Close ();
 			}
 		} else {
 			log ("no DB, creating empty db object");
@@ -68,20 +67,31 @@ public static class DataStorage {
 		}
 		sw.Log ("Load DB", true);
 		DataStorage.isReady = true;
+		if(DataStorage.onDatabaseReady != null){
+			DataStorage.onDatabaseReady();
+		}
 	}
 	
 	public static void SaveDB() {
+		Interlocked.Exchange(ref dbToSave, DataStorage.db.ToJSON()); // the db as it is now, before the game goes on changing it
 		ThreadPool.QueueUserWorkItem(new WaitCallback(DataStorage.SaveDBAsync));
 	}
 
 
 	private static void SaveDBAsync (object state) {
 		lock (_fileLock) {
-			String dbAsString = DataStorage.db.ToJSON();
+			String dbAsString = Interlocked.Exchange(ref dbToSave, null);
+			if (dbAsString == null) return; // another worker has taken the newest one
 			StreamWriter sr = null;
-			sr = File.CreateText(fileName + ".tmp");
-			sr.WriteLine (dbAsString);
-			sr.Close ();
+			try {
+				sr = File.CreateText(fileName + ".tmp");
+				sr.WriteLine (dbAsString);
+			} catch (Exception e) {
+				AyLog.LogError("Could not save DB file: " + e);
+				return;
+			} finally {
+				if (sr != null) sr.Close ();
+			}
 
 			if( File.Exists(fileName) ) {
 				File.Delete(fileName);

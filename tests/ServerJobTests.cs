@@ -1,8 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
 using System.Text.RegularExpressions;
+using System.Threading;
+using UnityEngine;
 using Xunit;
 
 // Jobs 1, 2 and 17 of JOBS.md: sign-up against the game server stand-in, the returning start and the
@@ -80,5 +83,79 @@ public class ServerJobTests {
 		NoException(output);
 		Assert.Single(Regex.Matches(output, "analytics.json -> "));
 		Assert.Equal(string.Empty, File.ReadAllText(queue).Trim());
+	}
+}
+
+// Jobs 1, 2 and 17 in process, against the server stand-in: what the sign-in and the analytics queue
+// do between one answer and the next.
+[Collection("statics")]
+public class ServerRuleTests : IDisposable {
+	readonly string oldData = Environment.GetEnvironmentVariable("SMALLTHINGS_DATA");
+	readonly string oldPrefix = AyIO.filePrefix, oldUrl = Request.urlPrefix;
+	readonly JSObject oldDb = DataStorage.db;
+	readonly string dir = StartRunner.NewDataDir();
+
+	public ServerRuleTests() {
+		Environment.SetEnvironmentVariable("SMALLTHINGS_DATA", dir);
+		AyIO.filePrefix = dir + "/";
+		Request.urlPrefix = GameServer.Server.Start() + "/" + Request.context + "/game";
+	}
+
+	public void Dispose() {
+		while (ThreadPool.PendingWorkItemCount > 0) Thread.Sleep(10);   // queued saves
+		Thread.Sleep(50);
+		DataStorage.db = oldDb ?? new JSObject();
+		Request.urlPrefix = oldUrl;
+		AyIO.filePrefix = oldPrefix;
+		Environment.SetEnvironmentVariable("SMALLTHINGS_DATA", oldData);
+	}
+
+	static void Frames() {
+		for (int i = 0; i < 10; i++) Host.Frame();   // Processor sends one request a frame
+	}
+
+	[Fact]
+	public void Job1_2_the_database_and_the_user_get_ready_once_and_a_returning_user_is_not_kept_waiting() {
+		bool dbReady = false;
+		int userReady = 0;
+		DataStorage.DatabaseReady onDb = () => dbReady = DataStorage.ready();
+		BelvaviaClient.UserReady onUser = () => userReady++;
+		DataStorage.onDatabaseReady += onDb;
+		BelvaviaClient.onUserReady += onUser;
+		try {
+			DataStorage.initialize("SmallThings.json");   // a first start: no database file yet
+			Assert.True(dbReady);
+
+			// a new user: each outdated flag is asked for; when the last answer is in, the user is ready, once
+			PlayerPrefs.SetInt("LoggedIn", 0);
+			BelvaviaClient.UpdateTimestamps(JSObject.FromJSON("{\"timestamps\":{\"globals\":1,\"user\":1}}"), new JSObject());
+			Frames();
+			Assert.Equal(1, userReady);
+			Assert.False(BelvaviaClient.updateInProgress);
+
+			// a returning user (LoggedIn 1) is not sent the user's newer flag, and the start does not wait for it
+			PlayerPrefs.SetInt("LoggedIn", 1);
+			BelvaviaClient.UpdateTimestamps(JSObject.FromJSON("{\"timestamps\":{\"user\":2}}"), JSObject.FromJSON("{\"user\":1}"));
+			Frames();
+			Assert.False(BelvaviaClient.updateInProgress);
+		} finally {
+			DataStorage.onDatabaseReady -= onDb;
+			BelvaviaClient.onUserReady -= onUser;
+		}
+	}
+
+	static JSObject Reading(string glucose) {
+		return new JSObject().Set("object_type", "BLOOD_GLUCOSE").Set("object_name", glucose).Set("time", DateTime.UtcNow);
+	}
+
+	[Fact]
+	public void Job17_an_event_queued_while_the_batch_is_out_stays_in_the_queue() {
+		DataStorage.db = new JSObject();   // Processor hands an answer on only when there is a database
+		Analytics.SendRequest("TRACKING", Reading("5.5"));
+		Analytics.QueueRequest("TRACKING", Reading("6.1"));   // before the server answered
+		Frames();
+		string queue = File.ReadAllText(Path.Combine(dir, "AnalyticsQueue.dat"));
+		Assert.DoesNotContain("\"5.5\"", queue);
+		Assert.Contains("\"6.1\"", queue);
 	}
 }
