@@ -61,7 +61,7 @@ public abstract class AssetBundleLoader<TBundleType, TSubClass> : AySingleton<TS
 
         foreach (var req in pendingRequests)
         {
-            if (req.id == bundleid)
+            if (req.id == bundleid && req.type.Equals(type_))
             {
                 req.forceDownload = req.forceDownload || forceDownload;
                 req.callbacks.Add(callback);
@@ -192,6 +192,7 @@ public abstract class AssetBundleLoader<TBundleType, TSubClass> : AySingleton<TS
                 var error = (www.error != null)? www.error : "Asset bundle was null";
                 AyLog.LogError("[AssetBundleLoader] Unable to load (" + curRequest.type + "," + curRequest.id + "):  " + error);
                 DispatchResult(curRequest, null);
+                www.Dispose();
                 continue;
             }
             else
@@ -210,6 +211,7 @@ public abstract class AssetBundleLoader<TBundleType, TSubClass> : AySingleton<TS
 
                 //finally send off the bundle
                 DispatchResult(curRequest, newBundle);
+                www.Dispose();
             }
 
         } //end iteration
@@ -273,7 +275,7 @@ public abstract class AssetBundleLoader<TBundleType, TSubClass> : AySingleton<TS
         // 1. Load locally if exists and newest version
         string existingFile = string.Empty;
         if (Application.platform == RuntimePlatform.WindowsPlayer)
-            existingFile = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + "\\" + rootFolderName + "\\" + types[request.type].uri + "\\" + request.id + ".unity3d";
+            existingFile = Application.persistentDataPath + "\\" + rootFolderName + "\\" + types[request.type].uri + "\\" + request.id + ".unity3d";
         else
             existingFile = Application.persistentDataPath + "/" + rootFolderName + "/" + types[request.type].uri + "/" + request.id + ".unity3d";
 

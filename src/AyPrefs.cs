@@ -60,7 +60,7 @@ public static class AyPrefs
             //rewrite whole bin
             for (int i = 0; i < keyList.Count; i++)
             {
-                keyString = keyString + keyList[i].key + "," + keyList[i].type.ToString();
+                keyString = keyString + keyList[i].key.Replace(",", "%2C").Replace(";", "%3B") + "," + keyList[i].type.ToString(); // keys are lower case: no key holds "%2C" or "%3B"
                 if (i != keyList.Count - 1)
                     keyString += ";";
             }
@@ -88,7 +88,7 @@ public static class AyPrefs
 
             keyList.Add(new AyPrefsKey()
             {
-                key = prefArray[0],
+                key = prefArray[0].Replace("%2C", ",").Replace("%3B", ";"),
                 type = (DataType)Enum.Parse(typeof(DataType), prefArray[1])
             });
         }

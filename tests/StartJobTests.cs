@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using UnityEngine;
 using Xunit;
 
 // Jobs 18 and 19 of JOBS.md, driven through the start as a user drives it (StartRunner: a process of
@@ -15,12 +18,16 @@ public class StartJobTests {
 	[Fact]
 	public void Job18_ConfigTxtIsReadIntoAyPrefsAtStart() {
 		string dir = StartRunner.NewDataDir();
-		File.WriteAllText(Path.Combine(dir, "config.txt"), "{\"data\":{\"server\":{\"server_name\":\"qa\",\"retries\":3}}}\n");
+		File.WriteAllText(Path.Combine(dir, "config.txt"), "{\"data\":{\"server\":{\"server_name\":\"qa\",\"retries\":3},"
+			+ "\"sync\":{\"hosts,backup\":\"b\",\"interval\":5}}}\n");
 		Run(SignUp, dir);
 		string prefs = File.ReadAllText(Path.Combine(dir, "playerprefs.json"));
 		Assert.Contains("\"server_name\":[\"string\",\"qa\"]", prefs);
 		Assert.Contains("\"retries\":[\"float\",\"3\"]", prefs);
 		Assert.Contains("server_name,STRING;retries,FLOAT", prefs);
+		// a key with a comma is kept, and the keys after it too
+		Assert.Contains("\"hosts,backup\":[\"string\",\"b\"]", prefs);
+		Assert.Contains("\"interval\":[\"float\",\"5\"]", prefs);
 	}
 
 	[Fact]
@@ -69,5 +76,42 @@ public class StartJobTests {
 		Assert.False(File.Exists(Path.Combine(dir, "Images/stage1_img.png")));
 		Assert.Contains("ERROR: [ImageLoader] error fetching image from file://", output);
 		Assert.Contains("Maple House", StartRunner.Screens(output)[0]);
+	}
+}
+
+// Job 19's AssetBundleLoader in process: bundles asked for within one frame wait in its queue.
+[Collection("statics")]
+public class BundleRuleTests : IDisposable {
+	readonly string oldData = Environment.GetEnvironmentVariable("SMALLTHINGS_DATA");
+	readonly JSObject oldDb = DataStorage.db;
+	readonly string dir = StartRunner.NewDataDir();
+
+	public BundleRuleTests() {
+		Environment.SetEnvironmentVariable("SMALLTHINGS_DATA", dir);
+		DataStorage.db = new JSObject();   // no versions in the game world: every bundle is version 1
+	}
+
+	public void Dispose() {
+		AySingleton<MMAssetBundleLoader>.instance.UnloadAll();
+		AySingleton<MMAssetBundleLoader>.DestroyInstance();
+		Host.Frame();
+		DataStorage.db = oldDb ?? new JSObject();
+		Environment.SetEnvironmentVariable("SMALLTHINGS_DATA", oldData);
+	}
+
+	[Fact]
+	public void Job19_a_house_and_a_pinata_shelf_of_one_id_each_get_their_own_bundle() {
+		foreach (string folder in new[] { "lantabex", "houses", "pinata_sets" }) {
+			Directory.CreateDirectory(Path.Combine(dir, "Lantabex", folder));
+			File.WriteAllText(Path.Combine(dir, "Lantabex", folder, (folder == "lantabex" ? "zw1" : "stage1") + ".unity3d"), folder + "_main: GameObject\n");
+		}
+		var got = new List<string>();
+		MMAssetBundleLoader.Callback done = (bundle, type, id) => got.Add(type + " " + id + " " + bundle.mainAsset.name);
+		MMAssetBundleLoader loader = AySingleton<MMAssetBundleLoader>.instance;
+		loader.GetBundle(MMAssetBundleLoader.AssetType.ZWONK, "zw1", done);   // loading; the two after it wait
+		loader.GetBundle(MMAssetBundleLoader.AssetType.HOUSES, "stage1", done);
+		loader.GetBundle(MMAssetBundleLoader.AssetType.PINATA_SHELF, "stage1", done);
+		for (int i = 0; i < 10; i++) Host.Frame();
+		Assert.Equal(new[] { "ZWONK zw1 lantabex_main", "HOUSES stage1 houses_main", "PINATA_SHELF stage1 pinata_sets_main" }, got);
 	}
 }
