@@ -171,7 +171,7 @@ public class BeanzIncrementer : MonoBehaviour
 	
 	void UpdateCharacterCurrencies()
 	{
-		int currTime = ConvertToUnixTime( DateTime.UtcNow ) - time_offset;
+		int currTime = ConvertToUnixTime( DateTime.UtcNow ) + time_offset;
 		
 		foreach ( string id in harvestable.Keys )
 		{

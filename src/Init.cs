@@ -39,6 +39,7 @@ public class Init : MonoBehaviour {
 	}
 
 	private bool pnError = false;
+	private BelvaviaClient.UserReady updateToken = null; // one handler waits for the user, not one a frame
 	
 	IEnumerator Start()
 	{
@@ -230,9 +231,8 @@ public class Init : MonoBehaviour {
 			{
 				BelvaviaClient.UpdateToken();
 			}
-			else
+			else if(updateToken == null)
 			{
-				BelvaviaClient.UserReady updateToken = null;
 				updateToken = delegate(){
 					BelvaviaClient.onUserReady -= updateToken;
 					BelvaviaClient.UpdateToken();
