@@ -11,8 +11,14 @@ public static class AyIO
 	{
 		 
 		StreamWriter writer = new StreamWriter(filePrefix + fileName);
-		writer.Write(input);
-		writer.Close();
+		try
+		{
+			writer.Write(input);
+		}
+		finally
+		{
+			writer.Close();
+		}
 	}
 
 	public static string StringFromFile(string fileName)
@@ -38,8 +44,14 @@ public static class AyIO
 		string fullPath = FullPath (fileName);
 	    
 		StreamWriter streamWriter = File.Exists(fullPath) ? File.AppendText(fullPath) : File.CreateText(fullPath);
-	    streamWriter.WriteLine(newLine);
-	    streamWriter.Close();
+		try
+		{
+			streamWriter.WriteLine(newLine);
+		}
+		finally
+		{
+			streamWriter.Close();
+		}
 	}
 
 	public static void ProcessEachLineFromFile(System.Action<string> forEachLine, string fileName)
@@ -51,9 +63,15 @@ public static class AyIO
 		if (File.Exists(inputstring))
 		{
 			StreamReader sr = new StreamReader(inputstring);
-			while(sr.Peek()>=0)
-				forEachLine(sr.ReadLine());
-			sr.Close();
+			try
+			{
+				while(sr.Peek()>=0)
+					forEachLine(sr.ReadLine());
+			}
+			finally
+			{
+				sr.Close();
+			}
 		}
 	}
 

@@ -61,7 +61,7 @@ public class LantabexStartup : MonoBehaviour {
                 }
             );
 
-        } else { // Func pauses app
+        } else if (pause) { // Func pauses app
 
             AyLog.Log("Application Pause");
 

@@ -47,6 +47,7 @@ public class Processor : MonoBehaviour {
 		try {
 			HandleResult(req, done);
 		} finally {
+			done.Dispose();
 			if (OnProcessFinished != null) {
 				OnProcessFinished();
 			}

@@ -23,7 +23,7 @@ public class Stopwatch
 
 		t = now;
 
-		AyLog.Log("[Stopwatch] " + delta.ToString("0ms: ") + msg);
+		AyLog.Log("[Stopwatch] " + (printDelta ? delta.ToString("0ms: ") : string.Empty) + msg);
 	}
 
 	public void Stop(string msg = "")
