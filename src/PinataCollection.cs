@@ -24,9 +24,10 @@ public class PinataCollection : MonoBehaviour {
 	List<string> winOnlyIDs;
 	List<bool> alreadyUnlocked = new List<bool>();
 	bool hasDelegate;
+	UITransitionPanel.TransitionCompleteDelegate refreshOnEnter;
 	
 	void Start() {
-		PinataMenu.ins.CollectionPanel.AddEnterCompletedDelegate((panel) => {RefreshPinatas(); });
+		PinataMenu.ins.CollectionPanel.AddEnterCompletedDelegate(refreshOnEnter = (panel) => {RefreshPinatas(); });
 		if (!hasDelegate && SmashPinataMenu.ins != null) {
 			hasDelegate = true;
 			SmashPinataMenu.ins.GetComponent<PinataMenu>().CollectionPanel.AddEnterCompletedDelegate(refreshItems);
@@ -40,6 +41,10 @@ public class PinataCollection : MonoBehaviour {
 		}
 		SmashPinataMenu.ins.GetComponent<PinataMenu>().CollectionPanel.RemoveEnterCompleteDelegate(refreshItems);
 		Processor.OnProcessFinished -= RefreshPinatas;
+	}
+	
+	void OnDestroy() {
+		PinataMenu.ins.CollectionPanel.RemoveEnterCompleteDelegate(refreshOnEnter);
 	}
 	
 	void RefreshPinatas() {
@@ -101,7 +106,10 @@ public class PinataCollection : MonoBehaviour {
 			SmashPinataMenu.ins.curBundle = bundle;
 			if (bundle != null && enabled) { // Only run the co-routine if there is a bundle to load from
 				StartCoroutine(setPinataImages());
-			} 			
+			} else if (++numLoaded >= PinataMenu.ins.collectionsToLoad) { // A page without its bundle counts as loaded
+				UIManager.instance.blockInput = false;
+				MenuManager.Ins.HideSpinner();
+			}
 		};
 		
 		AySingleton<MMAssetBundleLoader>.instance.GetBundle(MMAssetBundleLoader.AssetType.PINATA_SHELF, stage.Get<string>("id"), doneCallback, false);

@@ -185,6 +185,9 @@ public class SmashPinataMenu : MonoBehaviour
         if (bundle == null || bundle.mainAsset == null)
         {
             AyLog.LogError("Pinata bundle " + type.ToString() + "-" + id + " or mainAsset is missing!");
+            MenuManager.Ins.HideSpinner();
+            UIManager.instance.blockInput = false;
+            TriggerNextPinata();
             return;
         }
 
@@ -411,6 +414,10 @@ public class SmashPinataMenu : MonoBehaviour
 						if(unlockedCharacter) {
 							unlockedThingScale = new Vector3(10, 10, 1);
 							MMAssetBundleLoader.instance.GetBundle (MMAssetBundleLoader.AssetType.ZWONK, recipe_result_id, (bundle, type, id) => {
+								if (bundle == null || bundle.mainAsset == null) {
+									UIManager.instance.blockInput = false;
+									return;
+								}
 								unlockedThing = Instantiate(bundle.mainAsset) as GameObject;
 								((GameObject)unlockedThing).transform.position = BelvaviaUtil.NIRVANA;
 								((GameObject)unlockedThing).transform.localScale = Vector3.one;
@@ -436,6 +443,7 @@ public class SmashPinataMenu : MonoBehaviour
 
 						onDismiss = delegate(GameObject go) {
 							UIEventListener.Get(PanelButtonOK.gameObject).onClick -= onDismiss;
+							if (unlockedThing == null) return;
 							GenericDialog.ins.BringIn(0);
 							GenericDialog.ins.SetBeanz(-1);
 							GenericDialog.ins.SetTime(string.Empty);
@@ -501,7 +509,9 @@ public class SmashPinataMenu : MonoBehaviour
 				gemSpill.Emit(30);
 			}
 			else {
+				MenuManager.Ins.HideSpinner();
 				UIManager.instance.UnlockInput();
+				TriggerNextPinata();
 			}
 		}
 		

@@ -319,6 +319,26 @@ public class HouseJobTests {
 	}
 
 	[Fact]
+	public void Job8_bundles_that_fail_to_load_leave_the_pinata_game_usable() {
+		string dir = Account();
+		foreach (string bundle in new[] { "pinata_sets/stage1", "pinata/pinata1", "lantabex/zw4" })   // the shelf, an owned pinata, the monster a pinata unlocks
+			File.WriteAllText(Path.Combine(dir, "Lantabex", bundle + ".unity3d"), "");
+		string parts = "";
+		for (int part = 2; part <= 4; part++) parts += "click zw4_character_recipe" + part + "\nwait 2\n" + Buy(5) + "wait 3\n" + Tap("[Button] Okay");
+		parts += "click zw4_character_recipe1\nwait 2\n" + string.Concat(Enumerable.Range(2, 4).Select(i => Tap("[Button] Item " + i))) + Tap("[Button] Close Craft");
+		string output = StartRunner.Run("wait 4\n" + House + parts + "click [Button] Pinata\nwait 3\nclick [Button] Buy pinata1\nwait 4\nshow\n"
+			+ "click [Button] Buy pinata3\n" + Smash(3, "[Button] Pinata OK") + "show\n", dir);
+		Assert.DoesNotContain("EXCEPTION", output);
+		string[] s = StartRunner.Screens(output);
+		JSObject db = StartRunner.Db(dir);
+		Assert.Equal(0, db["user_game_world_pinatas"]["pinata1"].Get<int>("quantity"));   // the shelf's page without its bundle let the tap through
+		Assert.Contains("Maple House 1/1", s[0]);                                // a pinata without its bundle goes back to the collection
+		Assert.Contains("You won Nut!", s[1]);
+		Assert.Equal("unlocked", db["user_game_world_characters"]["zw4"].Get<string>("progress"));
+		Assert.Contains("[panel] [Panel] Pinata Collection", s[2]);              // OK goes on though the monster's bundle failed
+	}
+
+	[Fact]
 	public void Job9_the_shelf_sells_a_pinata_for_beanz_or_gold_and_says_when_the_gold_is_short() {
 		JSObject db;
 		string buy = Tap("[Button] Buy Pinata");
