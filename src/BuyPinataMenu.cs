@@ -151,6 +151,8 @@ public class BuyPinataMenu : MonoBehaviour {
 	}
 
 	private void switchStage( int id ) {
+		tabBarRoutine = false;
+		StopAllCoroutines();
 		currentStage = "stage" + ( id+1 );
 		ZwagBox.Hide();
 		StartCoroutine( restockShelf() );
