@@ -36,11 +36,11 @@ public class PinataCollection : MonoBehaviour {
 	}
 	
 	void OnDisable() {
+		Processor.OnProcessFinished -= RefreshPinatas;
 		if (SmashPinataMenu.ins == null) {
 			return;
 		}
 		SmashPinataMenu.ins.GetComponent<PinataMenu>().CollectionPanel.RemoveEnterCompleteDelegate(refreshItems);
-		Processor.OnProcessFinished -= RefreshPinatas;
 	}
 	
 	void OnDestroy() {

@@ -502,6 +502,7 @@ public class SmashPinataMenu : MonoBehaviour
 					}					
 
 					currencyAmount.text = "x" + winnings;
+					MenuManager.Ins.HideSpinner();
 					UIManager.instance.UnlockInput();
 					CurrencyIcon.SetVisible(true);
 				}
@@ -522,6 +523,7 @@ public class SmashPinataMenu : MonoBehaviour
 		foreach(GameObject go in gemSpills) {
 			Destroy(go);
 		}
+		gemSpills.Clear();
 		Audio.PlayAudio(success);
         if (TutorialSystem.ins.isActive) {
             TutorialSystem.ins.Continue();
