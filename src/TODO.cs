@@ -81,6 +81,7 @@ static public class CommandLineInterface
         {
             //just split and get first command
             var spaceLoc = inputString.IndexOf(' ');
+            if (spaceLoc == -1) spaceLoc = inputString.Length;
             funcName = inputString.Substring(0, spaceLoc);
 
             // for the parameters - remove the name and call BuildQuotedArguments to check for 1 block of optional quotes
