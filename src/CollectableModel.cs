@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 
 ///////
@@ -50,7 +51,7 @@ public abstract class CollectableModel<T> where T : IDerived {
 	{
 		string collectableName = typeof(T).Name.ToLower();
 		JSObject data = DataStorage.db["game_world_" + collectableName + "s"][id];
-		T cached = (T) Activator.CreateInstance(typeof(T), new object[] { data });
+		T cached = (T) Activator.CreateInstance(typeof(T), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { data }, null);
 		return cached;
 	}
 
@@ -61,7 +62,7 @@ public abstract class CollectableModel<T> where T : IDerived {
 		
 		JSObject data = DataStorage.db["user_game_world_" + collectableName + "s"][id];
 		data.Set("collectable_id", id);
-		var constructer = targetType.GetConstructor (new [] {data.GetType ()} );
+		var constructer = targetType.GetConstructor (BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new [] {data.GetType ()}, null );
 		T2 userCollectable = (T2) constructer.Invoke (new object[] { data } );
 		return userCollectable;
 	}
@@ -74,7 +75,7 @@ public abstract class CollectableModel<T> where T : IDerived {
 			JSObject objects = DataStorage.db["game_world_" + collectableName + "s"];
 			foreach (string id in objects.GetKeys()) {
 				JSObject data = objects.Get<JSObject>(id);
-				T newOne = (T) Activator.CreateInstance(typeof(T), new object[] { data } );
+				T newOne = (T) Activator.CreateInstance(typeof(T), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { data }, null );
 				all.Add(newOne);
 			}
 			CollectableModel<T>.cachedModels[collectableName] = all;

@@ -49,7 +49,7 @@ public abstract class UserCollectableModel<T> where T : IDerived {
 		string collectableName = typeof(T).Name.Remove(0,4).ToLower();
 		JSObject data = DataStorage.db["user_game_world_" + collectableName + "s"][id];
 		data.Set("collectable_id", id);
-		T userCollectable = (T) Activator.CreateInstance(typeof(T), new object[] { data });
+		T userCollectable = (T) Activator.CreateInstance(typeof(T), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { data }, null);
 		return userCollectable;
 	}
 
@@ -57,7 +57,7 @@ public abstract class UserCollectableModel<T> where T : IDerived {
 		Type collectableType = typeof(T2);
 		string collectableName = collectableType.Name.ToLower();
 		JSObject data = DataStorage.db["game_world_" + collectableName  + "s"][this.Get<string> ("id")];
-		var constructer = collectableType.GetConstructor (new [] { data.GetType () } );
+		var constructer = collectableType.GetConstructor (BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new [] { data.GetType () }, null );
 		T2 userCollectable = (T2) constructer.Invoke (new object[] { data } );
 		return userCollectable;
 	}
