@@ -67,6 +67,7 @@ public class CallsCliTests : IDisposable {
 		Assert.Equal(CommandLineInterface.Result.ERROR__ARGUMENT_COUNT_MISMATCH, CommandLineInterface.ProcessCommand("echo"));
 		Assert.Equal(CommandLineInterface.Result.ERROR__ARGUMENT_COUNT_MISMATCH, CommandLineInterface.ProcessCommand("help me"));
 		Assert.Equal(CommandLineInterface.Result.ERROR__NO_FUNCTION_OF_THAT_NAME, CommandLineInterface.ProcessCommand("jump 3"));
+		Assert.Equal(CommandLineInterface.Result.ERROR__NO_FUNCTION_OF_THAT_NAME, CommandLineInterface.ProcessCommand("echo\"hello\""));   // a quote, no space
 		bool ran = false;
 		CommandLineInterface.AddCommand<double>("half", d => ran = true);
 		Assert.False(CommandLineInterface.IsTypeSupported<double>());
@@ -75,15 +76,15 @@ public class CallsCliTests : IDisposable {
 	}
 }
 
-// Job 21: the caller's own models over DataStorage.db (as the comments in CollectableModel.cs show).
+// Job 21: the caller's own models over DataStorage.db (as the comments in CollectableModel.cs show: their constructors not public).
 [Collection("statics")]
 public class CallsModelTests : IDisposable {
 	public class Pinata : CollectableModel<Pinata>, IDerived {
-		public Pinata(JSObject collectable) : base(collectable) { }
+		Pinata(JSObject collectable) : base(collectable) { }
 		public string Name { get { return Get<string>("name"); } }
 	}
 	public class UserPinata : UserCollectableModel<UserPinata>, IDerived {
-		public UserPinata(JSObject userCollectable) : base(userCollectable) { }
+		UserPinata(JSObject userCollectable) : base(userCollectable) { }
 		public string Progress { get { return Get<string>("progress"); } }
 	}
 
