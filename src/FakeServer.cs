@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 public class FakeServer : MonoBehaviour
 {
@@ -553,7 +554,7 @@ public class FakeServer : MonoBehaviour
         }
 
         // spawn something else for testing
-        int chance = UnityEngine.Random.Range(0, 4);
+        int chance = UnityEngine.Random.Range(0, DataStorage.db["game_world_pinatas"].GetKeys().Cast<string>().Count(p => DataStorage.db["game_world_pinatas"][p].Get<string>("stage_id") == highestCompletedStage));
         JSObject gw_pinatas = DataStorage.db["game_world_pinatas"];
         JSObject item = new JSObject();
 
@@ -566,6 +567,7 @@ public class FakeServer : MonoBehaviour
                     item.Set("id", pinata);
                     item.Set("type", "Pinata");
                     item.Set("quantity", DataStorage.db["user_game_world_pinatas"][pinata].Get<int>("quantity") + 1);
+                    break;
                 }
                 else
                 {

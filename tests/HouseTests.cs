@@ -178,6 +178,12 @@ public class HouseRuleTests : IDisposable {
 		string given = db["user"]["metadata"].Get<string>("pinata_given");
 		Assert.StartsWith("pinata", given);
 		Assert.True(db["user_game_world_placeables"]["zw1_placeable2"].Get<bool>("harvestable_cl"));
+		foreach (string id in new[] { "pinata7", "pinata8" }) db["game_world_pinatas"].Set(id, null);   // a house of two pinatas: one of them, every time
+		for (int i = 0; i < 8; i++) {
+			LantabexDebugTool.FakeAdherence();
+			Host.Frame(); Host.Frame();
+			Assert.Contains(db["user"]["metadata"].Get<string>("pinata_given"), new[] { "pinata5", "pinata6" });
+		}
 		string dir = HouseJobTests.Account();                                  // on a started account the third house opens with its four floors
 		DataStorage.db = StartRunner.Db(dir);
 		LantabexDebugTool.ToggleStage3();
