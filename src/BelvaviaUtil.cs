@@ -193,6 +193,6 @@ public static class BelvaviaUtil
 
     static string EscapeString(string source)
     {
-        return System.Uri.EscapeUriString(source);
+        return System.Uri.EscapeDataString(source);
     }
 }

@@ -292,6 +292,10 @@ public class CallsUtilTests {
 			Host.Execute("click [Button] Message Right");
 			Assert.Contains("OPENURL: mailto:?subject=My%20readings&body=5.5%20today", Host.Output.ToArray());
 			Assert.Equal(new Vector3(1000, 1000, 1000), shown.transform.position);
+			BelvaviaUtil.EmailOrKikPrompt("Share your readings?", subject: "Lunch & dinner", body: "5.5 before lunch & 6.1 after");
+			Host.Frame();
+			Host.Execute("click [Button] Message Right");
+			Assert.Contains("OPENURL: mailto:?subject=Lunch%20%26%20dinner&body=5.5%20before%20lunch%20%26%206.1%20after", Host.Output.ToArray());
 		} finally {
 			MenuManager.Ins = savedIns;
 			UnityEngine.Object.Destroy(menus.gameObject);
