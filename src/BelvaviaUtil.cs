@@ -187,7 +187,7 @@ public static class BelvaviaUtil
         MenuManager.Ins.ShowMessage(message,
             true, MenuManager.Ins.CloseMessage,
             "KIK IT", kikCallback,
-            "E-MAIL", emailCallback,
+            hasEmailButton ? "E-MAIL" : string.Empty, emailCallback,
             string.Empty, string.Empty);
     }
 
