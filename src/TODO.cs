@@ -161,12 +161,12 @@ static public class CommandLineInterface
                 var finalQua = trimStr.IndexOf('"', qua+1);
                 if (finalQua==-1)
                 {
-                    stringStack.Push( trimStr.Substring(qua+1));
+                    stringStack.Push( trimStr.Substring(0, qua) + trimStr.Substring(qua+1));
                     trimStr = string.Empty;
                 }
                 else
                 {
-                    stringStack.Push( trimStr.Substring( qua+1, finalQua-qua-1 ) );
+                    stringStack.Push( trimStr.Substring(0, qua) + trimStr.Substring( qua+1, finalQua-qua-1 ) );
                     trimStr = trimStr.Length > finalQua+1 
                         ? trimStr.Substring(finalQua+1) : string.Empty;
                 }
@@ -222,7 +222,8 @@ static public class CommandLineInterface
 
             //run object through converter
             converter = _conversions[parmType];
-            invokeArgs[i] = converter( inputParameters[i] );
+            try { invokeArgs[i] = converter( inputParameters[i] ); }
+            catch (System.FormatException) { return Result.ERROR__TYPE_CONVERSION_MISSING; }
         }
 
         return Result.SUCCESS;
