@@ -128,6 +128,7 @@ public class FakeServer : MonoBehaviour
             if (DataStorage.db[gw][itemID].Get<bool>("win_only") == true && LantabexDebugTool.CheatMode == false)
             {
                 AyLog.LogError("cannot buy win only item " + itemID);
+                HandleResult(GetReturnJSON().Set("error", new JSObject().Set("message", "cannot buy win only item " + itemID)), r.callback);
                 return;
             }
 
@@ -140,6 +141,7 @@ public class FakeServer : MonoBehaviour
         if (beanzBalance < totalCost)
         {
             AyLog.LogError("not enough currency to buy items!");
+            HandleResult(GetReturnJSON().Set("error", new JSObject().Set("message", LDB.Text("NotEnoughBeanz"))), r.callback);
             return;
         }
 
@@ -699,6 +701,11 @@ public class FakeServer : MonoBehaviour
 
             CalculatePinataResult(pinataID, ref js);
 
+            HandleResult(js, r.callback);
+        }
+        else
+        {
+            js["error"].Set("message", LDB.Text("NotEnough" + currency));
             HandleResult(js, r.callback);
         }
     }

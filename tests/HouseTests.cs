@@ -82,7 +82,7 @@ public class HouseRuleTests : IDisposable {
 	public void An_ingredient_the_beanz_do_not_cover_is_not_sold() {
 		Assert.NotNull(Buy("zw1_p3_up_1"));
 		Assert.NotNull(Buy("zw1_p3_up_2"));
-		Assert.Null(Buy("zw1_p3_up_3"));
+		Assert.True(Buy("zw1_p3_up_3").Has("error"));                         // answered, with the error
 		Assert.Equal(100, Balance("Beanz"));
 		Assert.NotEqual("purchased", db["user_game_world_ingredients"]["zw1_p3_up_3"].Get<string>("progress"));
 	}
@@ -126,7 +126,7 @@ public class HouseRuleTests : IDisposable {
 		Assert.Equal(20, Balance("Zoom"));
 		Assert.Equal("purchased", db["user_game_world_ingredients"]["zw4_character_recipe1_1"].Get<string>("progress"));
 
-		Assert.Null(Send("buy_and_smash", "pinata_id", "pinata4"));   // 5000 gold: not sold
+		Assert.True(Send("buy_and_smash", "pinata_id", "pinata4").Has("error"));   // 5000 gold: not sold, and answered so
 		Assert.Equal(20, Balance("Zoom"));
 	}
 
