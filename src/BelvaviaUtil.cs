@@ -187,12 +187,12 @@ public static class BelvaviaUtil
         MenuManager.Ins.ShowMessage(message,
             true, MenuManager.Ins.CloseMessage,
             "KIK IT", kikCallback,
-            "E-MAIL", emailCallback,
+            hasEmailButton ? "E-MAIL" : string.Empty, emailCallback,
             string.Empty, string.Empty);
     }
 
     static string EscapeString(string source)
     {
-        return System.Uri.EscapeUriString(source);
+        return System.Uri.EscapeDataString(source);
     }
 }

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 public class FakeServer : MonoBehaviour
 {
@@ -127,6 +128,7 @@ public class FakeServer : MonoBehaviour
             if (DataStorage.db[gw][itemID].Get<bool>("win_only") == true && LantabexDebugTool.CheatMode == false)
             {
                 AyLog.LogError("cannot buy win only item " + itemID);
+                HandleResult(GetReturnJSON().Set("error", new JSObject().Set("message", "cannot buy win only item " + itemID)), r.callback);
                 return;
             }
 
@@ -139,6 +141,7 @@ public class FakeServer : MonoBehaviour
         if (beanzBalance < totalCost)
         {
             AyLog.LogError("not enough currency to buy items!");
+            HandleResult(GetReturnJSON().Set("error", new JSObject().Set("message", LDB.Text("NotEnoughBeanz"))), r.callback);
             return;
         }
 
@@ -553,7 +556,7 @@ public class FakeServer : MonoBehaviour
         }
 
         // spawn something else for testing
-        int chance = UnityEngine.Random.Range(0, 4);
+        int chance = UnityEngine.Random.Range(0, DataStorage.db["game_world_pinatas"].GetKeys().Cast<string>().Count(p => DataStorage.db["game_world_pinatas"][p].Get<string>("stage_id") == highestCompletedStage));
         JSObject gw_pinatas = DataStorage.db["game_world_pinatas"];
         JSObject item = new JSObject();
 
@@ -566,6 +569,7 @@ public class FakeServer : MonoBehaviour
                     item.Set("id", pinata);
                     item.Set("type", "Pinata");
                     item.Set("quantity", DataStorage.db["user_game_world_pinatas"][pinata].Get<int>("quantity") + 1);
+                    break;
                 }
                 else
                 {
@@ -697,6 +701,11 @@ public class FakeServer : MonoBehaviour
 
             CalculatePinataResult(pinataID, ref js);
 
+            HandleResult(js, r.callback);
+        }
+        else
+        {
+            js["error"].Set("message", LDB.Text("NotEnough" + currency));
             HandleResult(js, r.callback);
         }
     }

@@ -81,6 +81,7 @@ static public class CommandLineInterface
         {
             //just split and get first command
             var spaceLoc = inputString.IndexOf(' ');
+            if (spaceLoc == -1) spaceLoc = inputString.Length;
             funcName = inputString.Substring(0, spaceLoc);
 
             // for the parameters - remove the name and call BuildQuotedArguments to check for 1 block of optional quotes
@@ -160,12 +161,12 @@ static public class CommandLineInterface
                 var finalQua = trimStr.IndexOf('"', qua+1);
                 if (finalQua==-1)
                 {
-                    stringStack.Push( trimStr.Substring(qua+1));
+                    stringStack.Push( trimStr.Substring(0, qua) + trimStr.Substring(qua+1));
                     trimStr = string.Empty;
                 }
                 else
                 {
-                    stringStack.Push( trimStr.Substring( qua+1, finalQua-qua-1 ) );
+                    stringStack.Push( trimStr.Substring(0, qua) + trimStr.Substring( qua+1, finalQua-qua-1 ) );
                     trimStr = trimStr.Length > finalQua+1 
                         ? trimStr.Substring(finalQua+1) : string.Empty;
                 }
@@ -221,7 +222,8 @@ static public class CommandLineInterface
 
             //run object through converter
             converter = _conversions[parmType];
-            invokeArgs[i] = converter( inputParameters[i] );
+            try { invokeArgs[i] = converter( inputParameters[i] ); }
+            catch (System.FormatException) { return Result.ERROR__TYPE_CONVERSION_MISSING; }
         }
 
         return Result.SUCCESS;

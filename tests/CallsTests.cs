@@ -67,6 +67,7 @@ public class CallsCliTests : IDisposable {
 		Assert.Equal(CommandLineInterface.Result.ERROR__ARGUMENT_COUNT_MISMATCH, CommandLineInterface.ProcessCommand("echo"));
 		Assert.Equal(CommandLineInterface.Result.ERROR__ARGUMENT_COUNT_MISMATCH, CommandLineInterface.ProcessCommand("help me"));
 		Assert.Equal(CommandLineInterface.Result.ERROR__NO_FUNCTION_OF_THAT_NAME, CommandLineInterface.ProcessCommand("jump 3"));
+		Assert.Equal(CommandLineInterface.Result.ERROR__NO_FUNCTION_OF_THAT_NAME, CommandLineInterface.ProcessCommand("echo\"hello\""));   // a quote, no space
 		bool ran = false;
 		CommandLineInterface.AddCommand<double>("half", d => ran = true);
 		Assert.False(CommandLineInterface.IsTypeSupported<double>());
@@ -75,15 +76,15 @@ public class CallsCliTests : IDisposable {
 	}
 }
 
-// Job 21: the caller's own models over DataStorage.db (as the comments in CollectableModel.cs show).
+// Job 21: the caller's own models over DataStorage.db (as the comments in CollectableModel.cs show: their constructors not public).
 [Collection("statics")]
 public class CallsModelTests : IDisposable {
 	public class Pinata : CollectableModel<Pinata>, IDerived {
-		public Pinata(JSObject collectable) : base(collectable) { }
+		Pinata(JSObject collectable) : base(collectable) { }
 		public string Name { get { return Get<string>("name"); } }
 	}
 	public class UserPinata : UserCollectableModel<UserPinata>, IDerived {
-		public UserPinata(JSObject userCollectable) : base(userCollectable) { }
+		UserPinata(JSObject userCollectable) : base(userCollectable) { }
 		public string Progress { get { return Get<string>("progress"); } }
 	}
 
@@ -291,6 +292,10 @@ public class CallsUtilTests {
 			Host.Execute("click [Button] Message Right");
 			Assert.Contains("OPENURL: mailto:?subject=My%20readings&body=5.5%20today", Host.Output.ToArray());
 			Assert.Equal(new Vector3(1000, 1000, 1000), shown.transform.position);
+			BelvaviaUtil.EmailOrKikPrompt("Share your readings?", subject: "Lunch & dinner", body: "5.5 before lunch & 6.1 after");
+			Host.Frame();
+			Host.Execute("click [Button] Message Right");
+			Assert.Contains("OPENURL: mailto:?subject=Lunch%20%26%20dinner&body=5.5%20before%20lunch%20%26%206.1%20after", Host.Output.ToArray());
 		} finally {
 			MenuManager.Ins = savedIns;
 			UnityEngine.Object.Destroy(menus.gameObject);

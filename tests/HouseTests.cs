@@ -82,7 +82,7 @@ public class HouseRuleTests : IDisposable {
 	public void An_ingredient_the_beanz_do_not_cover_is_not_sold() {
 		Assert.NotNull(Buy("zw1_p3_up_1"));
 		Assert.NotNull(Buy("zw1_p3_up_2"));
-		Assert.Null(Buy("zw1_p3_up_3"));
+		Assert.True(Buy("zw1_p3_up_3").Has("error"));                         // answered, with the error
 		Assert.Equal(100, Balance("Beanz"));
 		Assert.NotEqual("purchased", db["user_game_world_ingredients"]["zw1_p3_up_3"].Get<string>("progress"));
 	}
@@ -126,7 +126,7 @@ public class HouseRuleTests : IDisposable {
 		Assert.Equal(20, Balance("Zoom"));
 		Assert.Equal("purchased", db["user_game_world_ingredients"]["zw4_character_recipe1_1"].Get<string>("progress"));
 
-		Assert.Null(Send("buy_and_smash", "pinata_id", "pinata4"));   // 5000 gold: not sold
+		Assert.True(Send("buy_and_smash", "pinata_id", "pinata4").Has("error"));   // 5000 gold: not sold, and answered so
 		Assert.Equal(20, Balance("Zoom"));
 	}
 
@@ -178,6 +178,12 @@ public class HouseRuleTests : IDisposable {
 		string given = db["user"]["metadata"].Get<string>("pinata_given");
 		Assert.StartsWith("pinata", given);
 		Assert.True(db["user_game_world_placeables"]["zw1_placeable2"].Get<bool>("harvestable_cl"));
+		foreach (string id in new[] { "pinata7", "pinata8" }) db["game_world_pinatas"].Set(id, null);   // a house of two pinatas: one of them, every time
+		for (int i = 0; i < 8; i++) {
+			LantabexDebugTool.FakeAdherence();
+			Host.Frame(); Host.Frame();
+			Assert.Contains(db["user"]["metadata"].Get<string>("pinata_given"), new[] { "pinata5", "pinata6" });
+		}
 		string dir = HouseJobTests.Account();                                  // on a started account the third house opens with its four floors
 		DataStorage.db = StartRunner.Db(dir);
 		LantabexDebugTool.ToggleStage3();
