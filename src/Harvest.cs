@@ -35,6 +35,7 @@ public static class Harvest {
     public static void SendRequest(OnResponseReceived orr = null) {
         if (requestSent || param == null || param.length == 0) return;
 
+        ICollection sent = param.GetKeys();
         Request r = new Request("batch_harvest", true);
         r.Add("items_json", param.ToJSON());
 
@@ -43,7 +44,7 @@ public static class Harvest {
             requestSent = false;
 
             int newzoom = 0;
-            foreach (string key in param.GetKeys()) {
+            foreach (string key in sent) {
 
                 newzoom += param[key].Get<int>("amount");
                 string typePath = "user_game_world_" + param[key].Get<string>("type").ToLower() + "s";
@@ -63,15 +64,16 @@ public static class Harvest {
                 CurrencyHeader.ins.UpdateManually(CurrencyHeader.ins.DisplayBeanz, CurrencyHeader.ins.DisplayZoom - newzoom);
             }
 
-            param.Clear();
+            foreach (string key in sent) param[key] = null;
 
             CurrencyHeader.ins.Refresh(false);
-            CurrencyHeader.ins.AutoUpdate = true;
+            if (param.length == 0) CurrencyHeader.ins.AutoUpdate = true;
             if (orr != null) orr(obj);
+            if (param.length > 0) SendRequest();
         }));        
 
         if (callbackSuccess) {
-            foreach (string key in param.GetKeys()) {
+            foreach (string key in sent) {
                 string typePath = "user_game_world_" + param[key].Get<string>("type").ToLower() + "s";
                 string harvestType = (key.Contains("pet")) ? "harvestable_pet" : "harvestable";
                 DataStorage.db[typePath][key.Split(',')[0]].Set(harvestType, false);

@@ -251,10 +251,11 @@ public class HouseJobTests {
 	[Fact]
 	public void Job4_the_house_shows_its_floors_and_a_harvest_raises_the_gold_in_the_header() {
 		JSObject db;
-		string[] s = Play(House + "show\nclick zw1_placeable1/zw1_placeable1\nwait 4\nshow [CurrencyHeader]\nclick zw1_placeable3/zw1_placeable3\nshow\n", out db);
+		// the monster is tapped in the frame the prop's batch_harvest goes out: its harvest goes in the next batch
+		string[] s = Play(House + "show\nclick zw1_placeable1/zw1_placeable1\nwait 0.5\nclick [Button] Monster\nwait 4\nshow [CurrencyHeader]\nclick zw1_placeable3/zw1_placeable3\nshow\n", out db);
 		foreach (string text in new[] { "Calvin", "Dotty", "Ezra", "Fizz", "0/5" }) Assert.Contains(text, s[0]);
-		Assert.Contains("110", s[1]);
-		Assert.Equal(110, db["currencies"]["Zoom"].Get<int>("balance"));
+		Assert.Contains("120", s[1]);
+		Assert.Equal(100 + 10 + 10, db["currencies"]["Zoom"].Get<int>("balance"));
 		Assert.Contains("[panel] [PropSubmenu]\n  Mutate", s[2]);
 	}
 
