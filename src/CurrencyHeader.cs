@@ -58,6 +58,10 @@ public class CurrencyHeader : MonoBehaviour {
 		DataStorage.onUpdateCurrency -= onUpdateCurrency;
 	}
 
+	void OnEnable() {
+		DataStorage.onUpdateCurrency += onUpdateCurrency;	//hooked again after OnDisable (before Start it is still null: Start hooks it)
+	}
+
 	void OnDisable() {
 		DataStorage.onUpdateCurrency -= onUpdateCurrency;
 	}

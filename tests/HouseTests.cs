@@ -100,6 +100,12 @@ public class HouseRuleTests : IDisposable {
 
 	[Fact]
 	public void A_harvest_pays_its_beanz_in_gold_and_empties_what_was_harvested() {
+		CurrencyHeader header = new GameObject("[CurrencyHeader]").AddComponent<CurrencyHeader>();
+		header.TextBeanz = new GameObject("beanz").AddComponent<UILabel>();
+		header.TextZoom = new GameObject("zoom").AddComponent<UILabel>();
+		Host.Frame();
+		header.gameObject.SetActive(false);                                     // the header hidden and shown again still follows the gold
+		header.gameObject.SetActive(true);
 		JSObject answer = Send("batch_harvest", "items_json", "{\"zw1_placeable1\":{\"type\":\"Placeable\",\"amount\":10},\"zw1\":{\"type\":\"Character\",\"amount\":15},"
 			+ "\"zw1,pet\":{\"type\":\"Character\",\"amount\":5}}");                 // the monster's pet, as Harvest names it
 		Assert.False(answer.Has("error"));
@@ -107,6 +113,11 @@ public class HouseRuleTests : IDisposable {
 		Assert.False(db["user_game_world_characters"].Has("zw1,pet"));
 		Assert.Equal(0, db["user_game_world_placeables"]["zw1_placeable1"]["currencies"]["beanz"].Get<int>("balance"));
 		Assert.Equal(0, db["user_game_world_characters"]["zw1"]["currencies"]["beanz"].Get<int>("balance"));
+		Host.Wait(1f);
+		Assert.Equal("130", header.TextZoom.text);
+		UnityEngine.Object.Destroy(header.gameObject);
+		Host.Frame();
+		CurrencyHeader.ins = null;
 	}
 
 	[Fact]
