@@ -746,7 +746,7 @@ public class FakeServer : MonoBehaviour
         ArrayList paytable = DataStorage.db["game_world_pinatas"][pinataID].Get<ArrayList>("pay_table");
         foreach (JSObject entry in paytable)
         {
-            float chance = float.Parse(entry.Get<string>("chance")) / 100.0f;
+            float chance = entry.Get<float>("chance") / 100.0f;
             if (randy >= chance_offset && randy <= (chance_offset + chance))
             {
                 ArrayList thing = new ArrayList();

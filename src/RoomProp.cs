@@ -30,7 +30,7 @@ public class RoomProp : MonoBehaviour {
 		if(DataStorage.db!=null && DataStorage.db["game_world_placeables"]!=null){
 			prop = DataStorage.db["game_world_placeables"][ID];
 			if(prop!=null && prop.Has("x_pos") && prop.Has("y_pos") && prop.Has("x_width")){
-				Constrains = new Rect(float.Parse(prop.Get<string>("x_pos")), float.Parse(prop.Get<string>("y_pos")), float.Parse(prop.Get<string>("x_width")), 0f);
+				Constrains = new Rect(prop.Get<float>("x_pos"), prop.Get<float>("y_pos"), prop.Get<float>("x_width"), 0f);
 				if(DataStorage.db["user_game_world_placeables"][ID]!=null){
 					JSObject o = DataStorage.db["user_game_world_placeables"][ID];
 					if(o.Has("x_position") && o.Has ("z_order") && o.Has("enabled")){

@@ -121,6 +121,23 @@ public class HouseRuleTests : IDisposable {
 	}
 
 	[Fact]
+	public void Job4_a_prop_reads_its_bounds_from_the_data_on_a_device_whose_decimal_point_is_a_comma() {
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		db["game_world_placeables"]["zw1_placeable1"].Set("x_pos", "12.5").Set("y_pos", "-40.25").Set("x_width", "300.5");
+		GameObject go = new GameObject("zw1_placeable1");
+		go.AddComponent<MeshRenderer>();
+		RoomProp prop = go.AddComponent<RoomProp>();
+		try {
+			prop.SetConstrains(0f, 0f, 0f);
+		} finally {
+			System.Globalization.CultureInfo.CurrentCulture = culture;
+			UnityEngine.Object.Destroy(go);
+		}
+		Assert.Equal(new Rect(12.5f, -40.25f, 300.5f, 0f), prop.Constrains);
+	}
+
+	[Fact]
 	public void Smashing_pays_out_the_pay_table_beanz_gold_or_an_ingredient() {
 		JSObject answer = Send("smash_pinata", "pinata_id", "pinata1", "qty", "1");
 		JSObject result = answer["data"]["results"].Get<ArrayList>().Cast<JSObject>().Single();
