@@ -10,11 +10,12 @@ public class OrderedGrid : MonoBehaviour {
 	public float cellHeight = 200f;
 	
 	List<Transform> Items = new List<Transform>();
+	int added; //items added so far: a new item's place comes after theirs, even once some are removed
 	
 	public GameObject Add(GameObject go){
 		string baseName = go.name;
 		if(baseName.StartsWith("[")) baseName = baseName.Substring(baseName.IndexOf(']') + 2);
-		go.name = string.Format("[{0}] {1}", Items.Count.ToString().PadLeft(5, '0'), baseName);
+		go.name = string.Format("[{0}] {1}", (added++).ToString().PadLeft(5, '0'), baseName);
 		
 		go.transform.parent = transform;
 		go.transform.localPosition = Vector3.zero;
