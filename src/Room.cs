@@ -292,7 +292,7 @@ public class Room : MonoBehaviour {
 		Ray ray = Camera.main.ScreenPointToRay(t.position);
 		RaycastHit hit;
 
-		if(Physics.Raycast(ray, out hit, 1000f, ~LayerMask.NameToLayer("Placeable")) && hit.transform.parent == transform){
+		if(Physics.Raycast(ray, out hit, 1000f, ~(1 << LayerMask.NameToLayer("Placeable"))) && hit.transform.parent == transform){
 			RoomProp rp = hit.transform.GetComponent<RoomProp>();
 			if(rp!=null){
 				rp.OnTouchStart(t);
