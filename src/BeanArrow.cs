@@ -65,8 +65,8 @@ public class BeanArrow : MonoBehaviour {
 			i += Time.deltaTime * speed;
 			yield return null;
 
-			if(i >= 360){
-				i-= 360;
+			if(i >= Mathf.PI * 2){
+				i-= Mathf.PI * 2;
 				speed = Random.Range(0.7f, 1.1f);
 			}
 		}

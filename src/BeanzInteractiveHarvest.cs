@@ -166,7 +166,7 @@ public class BeanzInteractiveHarvest : MonoBehaviour
 			
 			activeValue -= val;
 			CurrencyHeader.ins.AutoUpdate = false;
-			CurrencyHeader.ins.ManualAddCurrencies ( -1, val, activeBeanz == 0 );
+			CurrencyHeader.ins.ManualAddCurrencies ( -1, val, activeBeanz == 1 );
 			CurrencyHeader.ins.PlayGoldAnimation();
 		}		
 		

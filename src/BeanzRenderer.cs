@@ -99,8 +99,8 @@ public class BodyJar : MonoBehaviour {
 			
 			
 			angle += (Time.deltaTime) * speed;
-			if(angle > 360)
-				angle -= 360;
+			if(angle > Mathf.PI * 2)
+				angle -= Mathf.PI * 2;
 							
 			yield return null;
 		}

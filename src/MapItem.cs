@@ -74,7 +74,7 @@ public class MapItem : MonoBehaviour {
         string[] split = stagename.Split(' ');
         stagename = split[0];
         for (int i = 1; i < split.Length; i++) {
-            stagename += (stagename.Length + split[i].Length > 11) ? "\n" : " ";                
+            stagename += (stagename.Length - stagename.LastIndexOf('\n') - 1 + split[i].Length > 11) ? "\n" : " ";                
             stagename += split[i];
         }
         houseName.text = stagename;

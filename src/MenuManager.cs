@@ -118,6 +118,7 @@ public class MenuManager : MonoBehaviour {
 				}
 			}
 			try {
+				if ( onComplete != null ) PanelManager.GetPanel( dict[ "panel" ] ).AddTempStartCompleteDelegate( onComplete );
 				PanelManager.BringIn( dict[ "panel" ], UIPanelManager.MENU_DIRECTION.Auto );
 				PanelManager.GetPanel( dict[ "panel" ] ).GetComponent<TriggerCustomGoal>().Trigger( dict );
 			}

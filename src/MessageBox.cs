@@ -18,7 +18,7 @@ public class MessageBox : MonoBehaviour {
 		Button1.renderer.enabled = !string.IsNullOrEmpty(leftButtonText);
 		Button2.renderer.enabled = !string.IsNullOrEmpty(rightButtonText);
 
-		Button1.transform.localPosition = new Vector3( Button2.renderer.enabled ? Button1.renderer.enabled ? -12 : 999 : 0f, Button1.transform.localPosition.y, Button1.transform.localPosition.z );
+		Button1.transform.localPosition = new Vector3( Button2.renderer.enabled ? Button1.renderer.enabled ? -12 : 999 : Button1.renderer.enabled ? 0f : 999, Button1.transform.localPosition.y, Button1.transform.localPosition.z );
 		Button2.transform.localPosition = new Vector3( Button2.renderer.enabled ? 12 : 999, Button2.transform.localPosition.y, Button2.transform.localPosition.z );
 		Button1Text.text = leftButtonText;
 		Button2Text.text = rightButtonText;

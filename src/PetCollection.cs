@@ -66,6 +66,7 @@ public class PetCollection : MonoBehaviour {
 			int buttonID = i;
 			UIEventListener.Get(PetButtons[i]).onClick = delegate(GameObject go) {
 				int offset = pageNumber*4 + buttonID;
+				if (offset >= petList.Count) return;	// an empty slot on the last page
 				
 				if (petList[offset].Unlocked) {
 					if (petList[offset].Equipped) {

@@ -21,6 +21,7 @@ public class PropSubmenu : MonoBehaviour {
 		
 		if(!DataStorage.db["game_world_placeables"].Has(prop_id)) {
 			AyLog.LogWarning("[propsubmenu] " + prop_id + " not found in placeables!");
+			Hide();
 			return;
 		}
 		

@@ -14,6 +14,7 @@ public class Tenant : MonoBehaviour {
 	public BeanArrow beanArrow;
 	
 	private Transform pet;
+	private Material petMaterial;	// made at the first adoption; the next ones load their image into it
 	private bool hidden;
 	private TenantPosition position = TenantPosition.FG;
 	
@@ -43,7 +44,8 @@ public class Tenant : MonoBehaviour {
 		pet.gameObject.SetActiveRecursively(!hidden);
 		
 		UITexture image = pet.GetComponent<UITexture>();
-		image.material = new Material(Shader.Find("UnlitAlpha"));
+		if (petMaterial == null) petMaterial = new Material(Shader.Find("UnlitAlpha"));
+		image.material = petMaterial;
 		AySingleton<MMImageLoader>.instance.SetMaterial(image.material, "Icon" + petID, MMImageLoader.TextureType.PETS, 128, 128, null);
 		placePet();
 	}
