@@ -100,6 +100,12 @@ public class HouseRuleTests : IDisposable {
 
 	[Fact]
 	public void A_harvest_pays_its_beanz_in_gold_and_empties_what_was_harvested() {
+		CurrencyHeader header = new GameObject("[CurrencyHeader]").AddComponent<CurrencyHeader>();
+		header.TextBeanz = new GameObject("beanz").AddComponent<UILabel>();
+		header.TextZoom = new GameObject("zoom").AddComponent<UILabel>();
+		Host.Frame();
+		header.gameObject.SetActive(false);                                     // the header hidden and shown again still follows the gold
+		header.gameObject.SetActive(true);
 		JSObject answer = Send("batch_harvest", "items_json", "{\"zw1_placeable1\":{\"type\":\"Placeable\",\"amount\":10},\"zw1\":{\"type\":\"Character\",\"amount\":15},"
 			+ "\"zw1,pet\":{\"type\":\"Character\",\"amount\":5}}");                 // the monster's pet, as Harvest names it
 		Assert.False(answer.Has("error"));
@@ -107,6 +113,28 @@ public class HouseRuleTests : IDisposable {
 		Assert.False(db["user_game_world_characters"].Has("zw1,pet"));
 		Assert.Equal(0, db["user_game_world_placeables"]["zw1_placeable1"]["currencies"]["beanz"].Get<int>("balance"));
 		Assert.Equal(0, db["user_game_world_characters"]["zw1"]["currencies"]["beanz"].Get<int>("balance"));
+		Host.Wait(1f);
+		Assert.Equal("130", header.TextZoom.text);
+		UnityEngine.Object.Destroy(header.gameObject);
+		Host.Frame();
+		CurrencyHeader.ins = null;
+	}
+
+	[Fact]
+	public void Job4_a_prop_reads_its_bounds_from_the_data_on_a_device_whose_decimal_point_is_a_comma() {
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		db["game_world_placeables"]["zw1_placeable1"].Set("x_pos", "12.5").Set("y_pos", "-40.25").Set("x_width", "300.5");
+		GameObject go = new GameObject("zw1_placeable1");
+		go.AddComponent<MeshRenderer>();
+		RoomProp prop = go.AddComponent<RoomProp>();
+		try {
+			prop.SetConstrains(0f, 0f, 0f);
+		} finally {
+			System.Globalization.CultureInfo.CurrentCulture = culture;
+			UnityEngine.Object.Destroy(go);
+		}
+		Assert.Equal(new Rect(12.5f, -40.25f, 300.5f, 0f), prop.Constrains);
 	}
 
 	[Fact]
@@ -257,10 +285,11 @@ public class HouseJobTests {
 	[Fact]
 	public void Job4_the_house_shows_its_floors_and_a_harvest_raises_the_gold_in_the_header() {
 		JSObject db;
-		string[] s = Play(House + "show\nclick zw1_placeable1/zw1_placeable1\nwait 4\nshow [CurrencyHeader]\nclick zw1_placeable3/zw1_placeable3\nshow\n", out db);
+		// the monster is tapped in the frame the prop's batch_harvest goes out: its harvest goes in the next batch
+		string[] s = Play(House + "show\nclick zw1_placeable1/zw1_placeable1\nwait 0.5\nclick [Button] Monster\nwait 4\nshow [CurrencyHeader]\nclick zw1_placeable3/zw1_placeable3\nshow\n", out db);
 		foreach (string text in new[] { "Calvin", "Dotty", "Ezra", "Fizz", "0/5" }) Assert.Contains(text, s[0]);
-		Assert.Contains("110", s[1]);
-		Assert.Equal(110, db["currencies"]["Zoom"].Get<int>("balance"));
+		Assert.Contains("120", s[1]);
+		Assert.Equal(100 + 10 + 10, db["currencies"]["Zoom"].Get<int>("balance"));
 		Assert.Contains("[panel] [PropSubmenu]\n  Mutate", s[2]);
 	}
 
