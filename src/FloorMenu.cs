@@ -730,6 +730,8 @@ public class FloorMenu : MonoBehaviour {
         if (bundle == null)
         {
             AyLog.LogWarning("Bundle is null!");
+            UIManager.instance.blockInput = false;
+            MenuManager.Ins.HideSpinner();
             return;
         }
         bool hasCharacter = false;

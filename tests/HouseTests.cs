@@ -283,6 +283,15 @@ public class HouseJobTests {
 	}
 
 	[Fact]
+	public void Job3_a_house_whose_bundle_fails_to_load_leaves_the_way_home_open() {
+		string dir = Account();
+		File.WriteAllText(Path.Combine(dir, "Lantabex", "houses", "stage1.unity3d"), "");
+		string output = StartRunner.Run("wait 4\n" + House + "click [Button] Home\nwait 3\nshow\n", dir);
+		Assert.DoesNotContain("blocked", output);
+		Assert.Contains("[panel] [Panel] Map", StartRunner.Screens(output)[0]);
+	}
+
+	[Fact]
 	public void Job4_the_house_shows_its_floors_and_a_harvest_raises_the_gold_in_the_header() {
 		JSObject db;
 		// the monster is tapped in the frame the prop's batch_harvest goes out: its harvest goes in the next batch
