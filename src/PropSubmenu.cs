@@ -17,7 +17,7 @@ public class PropSubmenu : MonoBehaviour {
 		
 		gameObject.SetActiveRecursively(true);
 		
-		prop_id = (prop as Transform).name;
+		prop_id = prop.name;
 		
 		if(!DataStorage.db["game_world_placeables"].Has(prop_id)) {
 			AyLog.LogWarning("[propsubmenu] " + prop_id + " not found in placeables!");
