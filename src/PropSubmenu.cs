@@ -4,7 +4,7 @@ using UnityEngine;
 public class PropSubmenu : MonoBehaviour {
 	
 	public delegate void UpdatePropDelegate(string s);
-	public delegate void BoughtPropDelegate(string s, string[] s_2);
+	public delegate void BoughtPropDelegate(string recipe_id, string[] item_ids);
 	
 	public UIButton mutateBtn;
 	
