@@ -24,14 +24,14 @@ public class FloorRenderer : MonoBehaviour
 
     public void ShowBodyGlobes()
     {
-        foreach (BodyJar JarHtml in BodyJarList)
-            JarHtml.Show();
+        foreach (BodyJar jar in BodyJarList)
+            jar.Show();
     }
     
     public void HideBodyGlobes()
     {
-        foreach (BodyJar jarhtml in BodyJarList)
-            jarhtml.Hide();
+        foreach (BodyJar jar in BodyJarList)
+            jar.Hide();
     }
     
     public void SetParentScrollList(FloorMenu menu, int listPosition)
