@@ -179,13 +179,13 @@ public class FloorMenu : MonoBehaviour {
         }
         // sort floor order
         List<JSObject> sortedCharacters = new List<JSObject>();
-        JSObject characters1 = DataStorage.db["game_world_characters"];
-        JSObject userCharacters1 = DataStorage.db["user_game_world_characters"];
-        foreach (string key in characters1.GetKeys())
+        JSObject characters = DataStorage.db["game_world_characters"];
+        JSObject userCharacters = DataStorage.db["user_game_world_characters"];
+        foreach (string key in characters.GetKeys())
         {
-            if (characters1[key] == null || !(characters1[key] is JSObject) || !characters1[key].Has("id")) continue;
+            if (characters[key] == null || !(characters[key] is JSObject) || !characters[key].Has("id")) continue;
 
-            sortedCharacters.Add(characters1[key]);
+            sortedCharacters.Add(characters[key]);
         }
         if (newOne)
         {
@@ -206,7 +206,7 @@ public class FloorMenu : MonoBehaviour {
         {
             if (newOne)
             {
-                if ((userCharacters1.Has(o.Get<string>("id")) && userCharacters1[o.Get<string>("id")].Get<string>("progress") == "hidden") && o.Get<string>("stage_id") == house)
+                if ((userCharacters.Has(o.Get<string>("id")) && userCharacters[o.Get<string>("id")].Get<string>("progress") == "hidden") && o.Get<string>("stage_id") == house)
                 {
                     characterID = o.Get<string>("id");
                     break;
@@ -214,7 +214,7 @@ public class FloorMenu : MonoBehaviour {
             }
             else
             {
-                if ((userCharacters1.Has(o.Get<string>("id")) && userCharacters1[o.Get<string>("id")].Get<string>("progress") != "hidden") && o.Get<string>("stage_id") == house)
+                if ((userCharacters.Has(o.Get<string>("id")) && userCharacters[o.Get<string>("id")].Get<string>("progress") != "hidden") && o.Get<string>("stage_id") == house)
                 {
                     characterID = o.Get<string>("id");
                     break;
