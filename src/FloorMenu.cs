@@ -765,7 +765,7 @@ public class FloorMenu : MonoBehaviour {
                 previousStatus = 1;
             }
             int propnumber = i;
-            AssetBundleLoader<MMAssetBundleLoader.AssetType, MMAssetBundleLoader>.Callback sa = delegate(AssetBundle ab, MMAssetBundleLoader.AssetType type, string id)
+            AssetBundleLoader<MMAssetBundleLoader.AssetType, MMAssetBundleLoader>.Callback onPropsLoaded = delegate(AssetBundle ab, MMAssetBundleLoader.AssetType type, string id)
             {
                 if (ab != null)
                 {
@@ -863,7 +863,7 @@ public class FloorMenu : MonoBehaviour {
 
                 if (room.FloorRoom.PropList.Count == 4)
                 {
-                    AssetBundleLoader<MMAssetBundleLoader.AssetType, MMAssetBundleLoader>.Callback ad = delegate(AssetBundle ab2, MMAssetBundleLoader.AssetType type2, string id2)
+                    AssetBundleLoader<MMAssetBundleLoader.AssetType, MMAssetBundleLoader>.Callback onTenantLoaded = delegate(AssetBundle ab2, MMAssetBundleLoader.AssetType type2, string id2)
                     {
                         if (!DataStorage.db["user_game_world_characters"].Has(room.FloorRoom.characterID) || DataStorage.db["user_game_world_characters"][room.FloorRoom.characterID].Get<string>("progress") == "unlocked")
                         {
@@ -913,11 +913,11 @@ public class FloorMenu : MonoBehaviour {
                             MenuManager.Ins.HideSpinner();
                         }
                     };
-                    AySingleton<MMAssetBundleLoader>.instance.GetBundle(MMAssetBundleLoader.AssetType.ZWONK, charID, ad, false);
+                    AySingleton<MMAssetBundleLoader>.instance.GetBundle(MMAssetBundleLoader.AssetType.ZWONK, charID, onTenantLoaded, false);
 
                 }
             };
-            AySingleton<MMAssetBundleLoader>.instance.GetBundle(MMAssetBundleLoader.AssetType.HOUSEPROPS, charID + "_" + previousStatus, sa, false);
+            AySingleton<MMAssetBundleLoader>.instance.GetBundle(MMAssetBundleLoader.AssetType.HOUSEPROPS, charID + "_" + previousStatus, onPropsLoaded, false);
 
         }
     }
