@@ -834,8 +834,6 @@ public class FloorMenu : MonoBehaviour {
                         };
                         room.BodyJarList[j].SetProgress(count, total);
 
-                        string partID = bodyPartIDs[j];
-                        int idx = j;
                         if (DataStorage.db["user_game_world_recipes"][char_recipe].Get<string>("progress") == "completed")
                         {
                             room.BodyJarList[j].HideProgress();
