@@ -880,8 +880,7 @@ public class FloorMenu : MonoBehaviour {
                         }
                         room.FloorRoom.CheckTenant();
 
-                        FloorRenderer r = floor.GetComponent<FloorRenderer>();
-                        r.SetParentScrollList(this, houseid);
+                        floor.GetComponent<FloorRenderer>().SetParentScrollList(this, houseid);
                         if (houseid < 3)
                         {
                             houseid++;
