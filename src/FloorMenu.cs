@@ -1013,11 +1013,11 @@ public class FloorMenu : MonoBehaviour {
             roomList[i].SetInputEnabled(i == index);
         }
     }
-    public void Unfocus(bool CurrencyHeader = true)
+    public void Unfocus(bool dismissCraftMenu = true)
     {
         if (scrollList.controlIsEnabled) return;
         scrollList.controlIsEnabled = true;
-        if (CurrencyHeader)
+        if (dismissCraftMenu)
         {
             CraftMenu.ins.Dismiss(true);
         }
