@@ -372,18 +372,18 @@ public class Room : MonoBehaviour {
 		}
 	}
 
-	public void SetInputEnabled(bool flag){
-		if(flag){
+	public void SetInputEnabled(bool inputEnabled){
+		if(inputEnabled){
 			if(DataStorage.db["user_game_world_characters"].Has(characterID) && 
 			   DataStorage.db["user_game_world_characters"][characterID].Get<string>("progress")=="unlocked"){
-				BeanzCounter.collider.enabled = flag;
+				BeanzCounter.collider.enabled = inputEnabled;
 			}
 		} else {
-			BeanzCounter.collider.enabled=flag;
+			BeanzCounter.collider.enabled=inputEnabled;
 
 		}
 		if(Crate!=null) {
-			Crate.GetComponentInChildren<UIButton>().collider.enabled=flag;
+			Crate.GetComponentInChildren<UIButton>().collider.enabled=inputEnabled;
 		}
 	}
 }
