@@ -118,8 +118,8 @@ public class Room : MonoBehaviour {
 		targetPos+=Vector3.up*height*0.5f;
 		Vector3 start = prop.localPosition;
 
-		for(float temp=0f; temp<1f; temp+=Time.deltaTime){							//hard move up
-			prop.localPosition = Vector3.Lerp(start, targetPos, temp);
+		for(float t=0f; t<1f; t+=Time.deltaTime){							//hard move up
+			prop.localPosition = Vector3.Lerp(start, targetPos, t);
 			yield return null;
 		}
 		prop.localPosition = targetPos;
@@ -133,10 +133,10 @@ public class Room : MonoBehaviour {
 			Vector3 origPos = prop.localPosition;
 			Vector3 tgt = prop.localPosition+Vector3.up*(endScale.y-height)*0.5f;
 			AyLog.Log("start="+origPos+"\ntarget="+tgt);
-			for(float temp=0f; temp<1f; temp+=Time.deltaTime/0.25f){							//grow to full size
-				texture.transform.localScale = Vector3.Lerp(startScale, endScale, temp);
-				prop.localPosition = origPos*(1-temp)+tgt*temp;		//we're going to force our position to remain balanced
-				texture.color = new Color(0.5f+0.5f*temp, 0.5f+0.5f*temp, 0.5f+0.5f*temp);
+			for(float t=0f; t<1f; t+=Time.deltaTime/0.25f){							//grow to full size
+				texture.transform.localScale = Vector3.Lerp(startScale, endScale, t);
+				prop.localPosition = origPos*(1-t)+tgt*t;		//we're going to force our position to remain balanced
+				texture.color = new Color(0.5f+0.5f*t, 0.5f+0.5f*t, 0.5f+0.5f*t);
 				yield return null;
 			}
 			texture.material = origMat;
