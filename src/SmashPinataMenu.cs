@@ -215,7 +215,7 @@ public class SmashPinataMenu : MonoBehaviour
         animatedSprite.Stop();
         animatedSprite.SetCurFrame(curFrame++);
         numFrames = animatedSprite.frames;
-        pinataAspectRatio = (float)animatedSprite.transform.localScale.x / (float)animatedSprite.transform.localScale.y;
+        pinataAspectRatio = animatedSprite.transform.localScale.x / animatedSprite.transform.localScale.y;
         AdjustPinataSize(animatedSprite);
         UIEventListener.Get(animatedSprite.gameObject).onClick += OnPinataTap;
         UIManager.instance.blockInput = false;
@@ -421,7 +421,7 @@ public class SmashPinataMenu : MonoBehaviour
 								unlockedThing = Instantiate(bundle.mainAsset) as GameObject;
 								((GameObject)unlockedThing).transform.position = BelvaviaUtil.NIRVANA;
 								((GameObject)unlockedThing).transform.localScale = Vector3.one;
-								((Object)(unlockedThing)).name = DataStorage.db["game_world_characters"][recipe_result_id].Get <string>("title");
+								unlockedThing.name = DataStorage.db["game_world_characters"][recipe_result_id].Get <string>("title");
 								UIManager.instance.blockInput = false;
 							});
 						}
@@ -431,7 +431,7 @@ public class SmashPinataMenu : MonoBehaviour
 							unlockedThing = Instantiate(wonItem.gameObject) as GameObject;
 							UITexture part = ((GameObject)(unlockedThing)).GetComponent <UITexture>();
 							part.enabled = true;
-							((Object)(unlockedThing)).name = "A monster's " + FloorMenu.bodyPartIDs[bodyIndex];
+							unlockedThing.name = "A monster's " + FloorMenu.bodyPartIDs[bodyIndex];
 							((GameObject)(unlockedThing)).transform.position = BelvaviaUtil.NIRVANA;
 							unlockedThingScale = ((GameObject)(unlockedThing)).transform.localScale *0.6f;
 							part.material = new Material(Shader.Find("UnlitAlpha"));
@@ -448,7 +448,7 @@ public class SmashPinataMenu : MonoBehaviour
 							GenericDialog.ins.SetBeanz(-1);
 							GenericDialog.ins.SetTime(string.Empty);
 							GenericDialog.ins.SetTitle("Unlock!");
-							GenericDialog.ins.SetDescriptionAndImage("You unlocked:\n" + ((Object)(unlockedThing)).name + "!", ((GameObject)(unlockedThing)).transform, false);
+							GenericDialog.ins.SetDescriptionAndImage("You unlocked:\n" + unlockedThing.name + "!", ((GameObject)(unlockedThing)).transform, false);
 							((GameObject)(unlockedThing)).transform.localScale = unlockedThingScale;
 							if(unlockedCharacter) {
 								Vector3 charPos = new Vector3(0, 0, -10);
