@@ -396,11 +396,11 @@ public class SmashPinataMenu : MonoBehaviour
 					};
 
 					UnityEngine.Object unlockedThing = null;
-					string setFinishedTitle = string.Empty;
+					string finishedRecipeID = string.Empty;
 					string recipe_result_id = string.Empty;
 					foreach(string id in completedRecipes) {
 						if(DataStorage.db["game_world_ingredients"][winnings].Get<string>("recipe_id") == id) {
-							setFinishedTitle = id;
+							finishedRecipeID = id;
 							recipe_result_id = DataStorage.db["game_world_recipes"][id].Get<string>("recipe_result_id");
 							break;
 						}
@@ -426,7 +426,7 @@ public class SmashPinataMenu : MonoBehaviour
 							});
 						}
 						else {
-							int bodyIndex = int.Parse(setFinishedTitle.Substring(setFinishedTitle.Length-1)) -1;
+							int bodyIndex = int.Parse(finishedRecipeID.Substring(finishedRecipeID.Length-1)) -1;
 
 							unlockedThing = Instantiate(wonItem.gameObject) as GameObject;
 							UITexture part = ((GameObject)(unlockedThing)).GetComponent <UITexture>();
