@@ -758,14 +758,14 @@ public class FakeServer : MonoBehaviour
             float chance = entry.Get<float>("chance") / 100.0f;
             if (randy >= chance_offset && randy <= (chance_offset + chance))
             {
-                ArrayList thing = new ArrayList();
+                ArrayList results = new ArrayList();
                 JSObject result_array = new JSObject();
                 result_array.Set("win", true);
                 result_array.Set("winnings", entry.Get<string>("payout"));
                 result_array.Set("payout_type", entry.Get<string>("payout_type"));
                 result_array.Set("is_item", entry.Get<string>("is_item") == "1" ? true : false);
-                thing.Add(result_array);
-                json["data"].Set("results", thing);
+                results.Add(result_array);
+                json["data"].Set("results", results);
 
                 if (entry.Get<string>("is_item") == "1")
                 {
@@ -781,11 +781,11 @@ public class FakeServer : MonoBehaviour
                     AyLog.Log("RECIPE ID: " + recipeID);
                     int numItemsPurchasedForRecipe = 0;
 
-                    foreach (string i in DataStorage.db["user_game_world_ingredients"].GetKeys())
+                    foreach (string ingredient in DataStorage.db["user_game_world_ingredients"].GetKeys())
                     {
-                        if (itemID == i ||
-                        (DataStorage.db["game_world_ingredients"][i].Get<string>("recipe_id") == recipeID
-                        && DataStorage.db["user_game_world_ingredients"][i].Get<int>("quantity") > 0))
+                        if (itemID == ingredient ||
+                        (DataStorage.db["game_world_ingredients"][ingredient].Get<string>("recipe_id") == recipeID
+                        && DataStorage.db["user_game_world_ingredients"][ingredient].Get<int>("quantity") > 0))
                         {
                             numItemsPurchasedForRecipe++;
                         }
