@@ -81,11 +81,11 @@ public class PinataCollection : MonoBehaviour {
 					winOnlyIDs = new List<string>();
 					// Populate win only ids
 					JSObject payTable = jo["pay_table"];
-					foreach(string pt_0 in payTable.GetKeys()) {
-						foreach(string pt_key in payTable[pt_0].GetKeys()) {
-							if(pt_key == "is_item" && payTable[pt_0].Get<string>(pt_key) == "1") {
-								winOnlyIDs.Add(payTable[pt_0].Get<string>("payout"));
-								if(DataStorage.db["user_game_world_placeables"][payTable[pt_0].Get<string>("payout")] != null && DataStorage.db["user_game_world_placeables"][payTable[pt_0].Get<string>("payout")].Has("progress") && DataStorage.db["user_game_world_placeables"][payTable[pt_0].Get<string>("payout")].Get<string>("progress") == "purchased") {
+					foreach(string entry in payTable.GetKeys()) {
+						foreach(string pt_key in payTable[entry].GetKeys()) {
+							if(pt_key == "is_item" && payTable[entry].Get<string>(pt_key) == "1") {
+								winOnlyIDs.Add(payTable[entry].Get<string>("payout"));
+								if(DataStorage.db["user_game_world_placeables"][payTable[entry].Get<string>("payout")] != null && DataStorage.db["user_game_world_placeables"][payTable[entry].Get<string>("payout")].Has("progress") && DataStorage.db["user_game_world_placeables"][payTable[entry].Get<string>("payout")].Get<string>("progress") == "purchased") {
 									alreadyUnlocked.Add(true);
 								} else {
 									alreadyUnlocked.Add(false);
