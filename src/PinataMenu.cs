@@ -66,9 +66,9 @@ public class PinataMenu : MonoBehaviour {
 	}
 
 	void UpdateGroupText() {
-		GameObject obj = PinataScrollList.GetItem(PinataScrollList.nearestItemIndex);
-		if (obj == null) { return; }
-		string stageID = obj.GetComponent<PinataCollection>().stage_id;
+		GameObject page = PinataScrollList.GetItem(PinataScrollList.nearestItemIndex);
+		if (page == null) { return; }
+		string stageID = page.GetComponent<PinataCollection>().stage_id;
 		GroupText.text = DataStorage.db["game_world_stages"][stageID].Get<string>("title") + " " + (PinataScrollList.nearestItemIndex + 1) + "/" + PinataScrollList.Count;
 	}	
 	
