@@ -222,7 +222,7 @@ public class PinataObject : MonoBehaviour {
 		}
 		
 		yield return new WaitForSeconds(1);
-		Background.renderer.material.SetColor("_Color", new Color(1,1,1,0));
+		Background.renderer.material.SetColor("_Color", invisible);
 	}
 	
 	Vector3 oldPos;
