@@ -3,7 +3,7 @@ using UnityEngine;
 public class PinataRewardShine : MonoBehaviour {
 	
 	Transform[] rays;
-	float f;
+	float angle;
 	
 	void Awake () {
 		rays = new Transform[transform.childCount];
@@ -17,14 +17,14 @@ public class PinataRewardShine : MonoBehaviour {
 	void Update () {
 		bool inverse = true;
 		foreach(Transform ray in rays) {
-			ray.localScale = new Vector3(1f, 0.75f + 0.25f * Mathf.Sin(f + (inverse ? 0 : Mathf.PI)), 1f);
+			ray.localScale = new Vector3(1f, 0.75f + 0.25f * Mathf.Sin(angle + (inverse ? 0 : Mathf.PI)), 1f);
 			inverse = !inverse;
 		}
 		
-		f += Time.deltaTime * 5f;
+		angle += Time.deltaTime * 5f;
 		
-		if (f >= Mathf.PI * 2f) {
-			f -= Mathf.PI * 2f;
+		if (angle >= Mathf.PI * 2f) {
+			angle -= Mathf.PI * 2f;
 		}
 	}
 	
