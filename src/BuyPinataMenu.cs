@@ -50,17 +50,17 @@ public class BuyPinataMenu : MonoBehaviour {
 
 		stages.Sort( ( JSObject o1, JSObject o2 ) => { return o1.Get<string>( "id" ).CompareTo( o2.Get<string>( "id" ) ); } );
 		TabBarTop.Clear();
-		int curState = 0;
+		int curStageIndex = 0;
 		for( int i = 0; i < stages.Count; i++ ) {
 			TabBarTop.AddTab("Aisle " + (i+1));
 			string progress = DataStorage.db[ "user_game_world_stages" ][ stages[i].Get<string>( "id" ) ].Get<string>( "progress" );
 			TabBarTop.UpdateInfo(i, ( progress == "completed" || progress == "unlocked" ) ? 1 : 0 );
 			if ( progress == "completed" )
-				curState = i;
+				curStageIndex = i;
 		}
-		TabBarTop.UpdateInfo(curState, 2 );
+		TabBarTop.UpdateInfo(curStageIndex, 2 );
 
-		currentStage = "stage" + (curState + 1);
+		currentStage = "stage" + (curStageIndex + 1);
 
 		StartCoroutine( restockShelf() );
 	}
