@@ -214,7 +214,7 @@ public static class BelvaviaClient {
 				launchedFromBlueLoop = true;
 			}
 			else {
-				AyLog.Log("unknown invoke? " + (string)invokeURL["scheme"]);
+				AyLog.Log("unknown invoke? " + invokeURL["scheme"]);
 			}
 		}
 
