@@ -111,8 +111,7 @@ public static class BelvaviaUtil
             return string.Empty;
         }
 
-        string replace = message.Replace("\n", " ");
-        string[] words = replace.Split(' ');
+        string[] words = message.Replace("\n", " ").Split(' ');
         message = string.Empty;
         foreach( string word in words )
         {
