@@ -94,12 +94,12 @@ public static class Analytics {
 		if (unsentAnalytics.Count > 0) {
 			List<string> requestPayloads = new List<string>();
 
-			int i = 0;
-			while (unsentAnalytics.Count > 0 && i < Analytics.payloadSize) {
+			int batchLength = 0;
+			while (unsentAnalytics.Count > 0 && batchLength < Analytics.payloadSize) {
 				JSObject analytic = unsentAnalytics.Dequeue();
 				string payload = "[" + analytic.Get<JSObject>("baseData").ToJSON() + "," + analytic.Get<JSObject>("metadata").ToJSON() + "]";
 				requestPayloads.Add(payload);
-				i += payload.Length;
+				batchLength += payload.Length;
 			}
 
 			Request analyticsRequest = new Request("analytics", false);
