@@ -81,8 +81,8 @@ public static class AyPrefs
             return;
 
         //parse
-        string[] sr = dataString.Split(';');
-        foreach (string prefString in sr)
+        string[] prefStrings = dataString.Split(';');
+        foreach (string prefString in prefStrings)
         {
             var prefArray = prefString.Split(',');
 
