@@ -196,8 +196,8 @@ public class Init : MonoBehaviour {
 		JSObject registerRequestParams = new JSObject();
 		registerRequestParams.Set("username", SystemInfo.deviceName);
 		
-		BelvaviaClient.InitializeDevice(registerRequestParams, (resp2, data2) => {
-			if(!data2.Has("error")) {
+		BelvaviaClient.InitializeDevice(registerRequestParams, (resp, data) => {
+			if(!data.Has("error")) {
 				BelvaviaClient.CheckTimestamps();
 			}
 		});
