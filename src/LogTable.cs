@@ -120,11 +120,11 @@ public class LogTable : MonoBehaviour {
 		if(rows.Count <= 0) return;
 		
 		int index = Rows.IndexOf( rows[0] );
-        foreach (LogRow t2 in rows)
+        foreach (LogRow row in rows)
         {
-            Grid.Remove(t2.gameObject);
-            Rows.Remove(t2);
-            Destroy(t2.gameObject);
+            Grid.Remove(row.gameObject);
+            Rows.Remove(row);
+            Destroy(row.gameObject);
         }
 	
 		AddRow(date, index);
