@@ -178,23 +178,18 @@ public class LogTable : MonoBehaviour {
 	}
 	
 	private void UpdateFutureEntryText(){
-		int index = 0;
-		LogRow futureRow;
-		
 		UIAnchor FutureEntryAnchor = FutureEntry.gameObject.GetComponent<UIAnchor>();
 		
 		foreach(LogRow row in Rows){
 			if(row.IsFuture){
 				FutureEntry.text = LDB.Text("FutureEntryWarning", string.Empty, false, 30);
-				futureRow = row;
 
 				FutureEntry.gameObject.SetActiveRecursively(true);
-				FutureEntryAnchor.widgetContainer = futureRow.BG;
+				FutureEntryAnchor.widgetContainer = row.BG;
 				FutureEntryAnchor.relativeOffset = CENTER_OFFSET;
 				
 				return;
 			}
-			++index;
 		}
 		
 		FutureEntry.gameObject.SetActiveRecursively(false);
@@ -246,7 +241,6 @@ public class LogTable : MonoBehaviour {
 	
 	void UpdateDividers(){
 		GameObject divider;
-		int numRows = Rows.Count;
 		for(int i=0; i<Dividers.Count; i++){
 			divider = Dividers[i];
 			divider.transform.localPosition = new Vector3((i + 1.5f) * ColumnWidth - 320f, -RowHeight, 0);
