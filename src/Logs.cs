@@ -106,7 +106,7 @@ public class Logs:MonoBehaviour{
 	
 	private int GetDaysTilNextWeek(DateTime dt){
 		int dayOfWeek = (int)dt.AddDays(1).DayOfWeek;
-		int daysTil = 1-dayOfWeek + 7;
+		int daysTil = START_OF_WEEK-dayOfWeek + 7;
 		daysTil = daysTil%7+1;
 		return daysTil; //amount of days until next sunday/end of week
 	}
