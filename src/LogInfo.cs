@@ -10,15 +10,13 @@ public class LogInfo
 
 	public static LogInfo Build(string instanceId_, string type_, string message_, string callstack_)
 	{
-		var li = new LogInfo()
+		return new LogInfo()
 		{
 			type = type_,
 			message = message_,
 			callstack = callstack_,
 			instanceId = instanceId_,
 		};
-
-		return li;
 	}
 
 	public JSObject ToJSObject()
