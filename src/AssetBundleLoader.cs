@@ -57,7 +57,7 @@ public abstract class AssetBundleLoader<TBundleType, TSubClass> : AySingleton<TS
             return;
         }
 
-        AyLog.Log("someone grabbing: " + type_.ToString() + "-" + (string)bundleid);
+        AyLog.Log("someone grabbing: " + type_.ToString() + "-" + bundleid);
 
         foreach (var req in pendingRequests)
         {
@@ -70,7 +70,7 @@ public abstract class AssetBundleLoader<TBundleType, TSubClass> : AySingleton<TS
         }
 
         int version = CalculateVersion(type_, bundleid);
-        var request = new ABRequest() { id = (string)bundleid, type = type_, version = version, forceDownload = forceDownload };
+        var request = new ABRequest() { id = bundleid, type = type_, version = version, forceDownload = forceDownload };
         request.callbacks.Add(callback);
         pendingRequests.Add(request);
 
@@ -280,7 +280,7 @@ public abstract class AssetBundleLoader<TBundleType, TSubClass> : AySingleton<TS
             existingFile = Application.persistentDataPath + "/" + rootFolderName + "/" + types[request.type].uri + "/" + request.id + ".unity3d";
 
 
-        if (Config.isOfflineBuild || (!request.forceDownload && (AyPrefs.GetInt("ABL_" + (string)types[request.type].uri + "_" + (string)request.id) == request.version && System.IO.File.Exists(existingFile))))
+        if (Config.isOfflineBuild || (!request.forceDownload && (AyPrefs.GetInt("ABL_" + types[request.type].uri + "_" + request.id) == request.version && System.IO.File.Exists(existingFile))))
         {
             AyLog.Log("[ABLoader] Found file locally, loading!");
             www = new WWW("file://" + existingFile);
@@ -315,7 +315,7 @@ public abstract class AssetBundleLoader<TBundleType, TSubClass> : AySingleton<TS
             System.IO.File.WriteAllBytes(filename, bytes);
 
             // Store our version of the downloaded file
-            AyPrefs.SetInt("ABL_" + (string)folderName + "_" + (string)id, version);
+            AyPrefs.SetInt("ABL_" + folderName + "_" + id, version);
         } 
         catch 
         {
