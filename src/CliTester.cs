@@ -30,7 +30,7 @@ static public class CommandLineInterface
     static public void AddTypeConverter<T>( System.Func<string, T> processor )
     {
         var type = typeof(T);
-        System.Func<string, object> newConversion = (string str) => { return (object) processor( str ); };
+        System.Func<string, object> newConversion = (string str) => { return processor( str ); };
         _conversions.Add( type, newConversion );
     }
 
