@@ -263,10 +263,10 @@ static public class CommandLineInterface
             else
             {
                 //ie - don't show parameters if desc exists for command
-                var p = item.Value.operation.Method.GetParameters();
-                foreach (var p2 in p)
+                var parameters = item.Value.operation.Method.GetParameters();
+                foreach (var parameter in parameters)
                 {
-                    output += p2.ParameterType.ToString() + "  ";
+                    output += parameter.ParameterType.ToString() + "  ";
                 }
             }
 
