@@ -89,7 +89,7 @@ public abstract class CollectableModel<T> where T : IDerived {
 		List<T> ret = new List<T>();
 		string collectableName = typeof(T).Name.ToLower();
 		foreach (var item in all) {
-			CollectableModel<T> m_item = (object) item as CollectableModel<T>;
+			CollectableModel<T> m_item = item as CollectableModel<T>;
 			JSObject data = DataStorage.db["user_game_world_" + collectableName + "s"][m_item.Get<string>("id")];
 			String currentProgress = data.Get<string>("progress");
 			if(currentProgress == progress){
