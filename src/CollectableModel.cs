@@ -51,8 +51,7 @@ public abstract class CollectableModel<T> where T : IDerived {
 	{
 		string collectableName = typeof(T).Name.ToLower();
 		JSObject data = DataStorage.db["game_world_" + collectableName + "s"][id];
-		T cached = (T) Activator.CreateInstance(typeof(T), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { data }, null);
-		return cached;
+		return (T) Activator.CreateInstance(typeof(T), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { data }, null);
 	}
 
 	public T2 UserCollectable<T2> () {
