@@ -58,7 +58,7 @@ public abstract class UserCollectableModel<T> where T : IDerived {
 		string collectableName = collectableType.Name.ToLower();
 		JSObject data = DataStorage.db["game_world_" + collectableName  + "s"][this.Get<string> ("id")];
 		var constructer = collectableType.GetConstructor (BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new [] { data.GetType () }, null );
-		T2 userCollectable = (T2) constructer.Invoke (new object[] { data } );
-		return userCollectable;
+		T2 collectable = (T2) constructer.Invoke (new object[] { data } );
+		return collectable;
 	}
 }
