@@ -19,9 +19,9 @@ public class ResourcesToPersistent : MonoBehaviour {
 	// Use this for initialization
 	private void Awake () {
 
-		List<Bundle> aList = Application.platform.Equals(RuntimePlatform.Android)? BundleListAndroid:BundleListIOS;
+		List<Bundle> bundles = Application.platform.Equals(RuntimePlatform.Android)? BundleListAndroid:BundleListIOS;
 
-		if (aList.Count > 0) {
+		if (bundles.Count > 0) {
 			string targetFolder = string.Empty;
 			if (Application.platform.Equals(RuntimePlatform.WindowsEditor)) {
 				targetFolder = System.Environment.GetFolderPath (System.Environment.SpecialFolder.LocalApplicationData);
@@ -31,7 +31,7 @@ public class ResourcesToPersistent : MonoBehaviour {
 			
 			string profileName = "Lantabex";
 			
-			foreach(Bundle bundle in aList) {
+			foreach(Bundle bundle in bundles) {
 				
 				foreach (TextAsset textFile in bundle.TextFiles) {
 					string folder = bundle.FolderName;
@@ -77,15 +77,15 @@ public class ResourcesToPersistent : MonoBehaviour {
 					Directory.CreateDirectory(targetFolder + "/" + profileName);
 				}
 				
-				foreach (Texture2D textFile in ImageList) {
+				foreach (Texture2D image in ImageList) {
 					
 					try {
-						string newPathFile = targetFolder + "/" + profileName + "/" + textFile.name + ".png";
-						byte[] data = textFile.EncodeToPNG();
+						string newPathFile = targetFolder + "/" + profileName + "/" + image.name + ".png";
+						byte[] data = image.EncodeToPNG();
 						File.WriteAllBytes(newPathFile, data);
 						
 					} catch (Exception ex){
-						AyLog.LogError("couldn't save file " + textFile.name + " \n" + ex.Message);
+						AyLog.LogError("couldn't save file " + image.name + " \n" + ex.Message);
 					}
 					
 				}
