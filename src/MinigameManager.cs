@@ -61,11 +61,11 @@ public class MinigameManager : MonoBehaviour
 
         int mostProgessedHouseSortID = -1;
         string mostProgressedHouseID = string.Empty;
-        foreach (string g in DataStorage.db["game_world_stages"].GetKeys()) {
-            int sortid = int.Parse(DataStorage.db["game_world_stages"][g].Get<string>("sort_value"));
-            if (DataStorage.db["user_game_world_stages"][g].Get<string>("progress") == "unlocked" && sortid > mostProgessedHouseSortID) {
+        foreach (string stageId in DataStorage.db["game_world_stages"].GetKeys()) {
+            int sortid = int.Parse(DataStorage.db["game_world_stages"][stageId].Get<string>("sort_value"));
+            if (DataStorage.db["user_game_world_stages"][stageId].Get<string>("progress") == "unlocked" && sortid > mostProgessedHouseSortID) {
                 mostProgessedHouseSortID = sortid;
-                mostProgressedHouseID = g;
+                mostProgressedHouseID = stageId;
             }
         }
         FloorMenu.stageid = mostProgressedHouseID;
