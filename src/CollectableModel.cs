@@ -51,8 +51,7 @@ public abstract class CollectableModel<T> where T : IDerived {
 	{
 		string collectableName = typeof(T).Name.ToLower();
 		JSObject data = DataStorage.db["game_world_" + collectableName + "s"][id];
-		T cached = (T) Activator.CreateInstance(typeof(T), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { data }, null);
-		return cached;
+		return (T) Activator.CreateInstance(typeof(T), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { data }, null);
 	}
 
 	public T2 UserCollectable<T2> () {
@@ -89,7 +88,7 @@ public abstract class CollectableModel<T> where T : IDerived {
 		List<T> ret = new List<T>();
 		string collectableName = typeof(T).Name.ToLower();
 		foreach (var item in all) {
-			CollectableModel<T> m_item = (object) item as CollectableModel<T>;
+			CollectableModel<T> m_item = item as CollectableModel<T>;
 			JSObject data = DataStorage.db["user_game_world_" + collectableName + "s"][m_item.Get<string>("id")];
 			String currentProgress = data.Get<string>("progress");
 			if(currentProgress == progress){
