@@ -119,7 +119,7 @@ public class BeanArrow : MonoBehaviour {
 		SingleBean.enabled = vis ? levelUp == false : false;
 		collider.enabled = vis;
 		foreach(var go in ExtraBeanz)
-			go.enabled = vis ? levelUp == true : false;
+			go.enabled = vis ? levelUp : false;
 	}
 	
 	

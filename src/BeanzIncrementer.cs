@@ -103,7 +103,7 @@ public class BeanzIncrementer : MonoBehaviour
 		//	Get New Balance Information
 		Request.New("get world currencies user","assets/world/currencies/get/",this.gameObject,
 		(r)=>{										
-			if( r.data.Get<bool>("success")==true)
+			if( r.data.Get<bool>("success"))
 			{			
 				time_offset = int.Parse(r.data["time"].Get<string>()) - ConvertToUnixTime(DateTime.UtcNow);
 				JSObject charArr = r.data["characters"];

@@ -186,7 +186,7 @@ public class PetCollection : MonoBehaviour {
 			}
 		} else {
 			foreach (Pet p in petList) {
-				p.Equipped = (p.ID == name) ? true : false;
+				p.Equipped = p.ID == name;
 			}
 		}
 		
