@@ -158,7 +158,7 @@ public class BeanzIncrementer : MonoBehaviour
 				info.interval = (int)( base_int / interval );
 				info.award_limit = award_limit;
 				
-				info.next_awarded = (int)(ConvertToUnixTime( DateTime.UtcNow ) + info.interval);
+				info.next_awarded = ConvertToUnixTime( DateTime.UtcNow ) + info.interval;
 				
 				info.balance = UnityEngine.Mathf.Min ( (int) balance, award_limit);
 								
