@@ -182,9 +182,9 @@ public class BeanzIncrementer : MonoBehaviour
 			
 			int next = harvestable[id].next_awarded;
 			int interval = harvestable[id].interval;
-			int ulil = next - currTime;
+			int untilNext = next - currTime;
 			
-			if ( ulil < 0 && interval > 0 )
+			if ( untilNext < 0 && interval > 0 )
 			{
 				while( next < currTime )
 				{
