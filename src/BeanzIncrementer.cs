@@ -141,10 +141,8 @@ public class BeanzIncrementer : MonoBehaviour
 						
 				JSObject currency = DataStorage.db[category][id].Get<JSObject>("currencies.beanz");
 				float interval = currency.Get<float>("interval");
-				int time_award_limit = currency.Get<int>("award_limit");
+				int award_limit = currency.Get<int>("award_limit");
 				float balance = currency.Get<float>("balance");
-				
-				int award_limit = time_award_limit;
 
 				if ( award_limit == -1 )
 				{
