@@ -130,8 +130,8 @@ public class BeanzInteractiveHarvest : MonoBehaviour
 		}
 		while( bean.transform.localPosition.y > startLocal.y + ydiff );
 
-		UIButton iTweenIMadeThis = bean.GetComponent<UIButton>();
-		iTweenIMadeThis.isEnabled = true;
+		UIButton button = bean.GetComponent<UIButton>();
+		button.isEnabled = true;
 		
 		yield return new WaitForSeconds( 1 );
 		bean.GetComponent<UIButton>().StartCoroutine( _moveToBottom( bean ) );
@@ -141,8 +141,8 @@ public class BeanzInteractiveHarvest : MonoBehaviour
 	IEnumerator _moveToBottom( Transform bean )
 	{
 
-		UIButton iTweenIMadeThis = bean.GetComponent<UIButton>();
-		iTweenIMadeThis.isEnabled = false;
+		UIButton button = bean.GetComponent<UIButton>();
+		button.isEnabled = false;
 		bean.parent = null;
 		
 		yield return null;
