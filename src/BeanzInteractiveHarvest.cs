@@ -192,12 +192,10 @@ public class BeanzInteractiveHarvest : MonoBehaviour
 	Vector3 CubicHermiteSpline( Vector3 p0, Vector3 p1, Vector3 m0, Vector3 m1 , float t )
 	{
 		t = Mathf.Clamp01( t );
-		Vector3 p = ( ( 2*t*t*t - 3*t*t + 1)	* p0 
+		return ( ( 2*t*t*t - 3*t*t + 1)	* p0 
 					+ ( t*t*t - 2*t*t + t)		* m0 
 					+ (-2*t*t*t + 3*t*t )		* p1
 					+ ( t*t*t -   t*t)			* m1 );
-		
-		return p;	
 	}
 	
 	IEnumerator TintBean( UIButton bean )
