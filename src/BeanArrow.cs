@@ -118,8 +118,8 @@ public class BeanArrow : MonoBehaviour {
 		Arrow.enabled = vis;
 		SingleBean.enabled = vis ? levelUp == false : false;
 		collider.enabled = vis;
-		foreach(var go in ExtraBeanz)
-			go.enabled = vis ? levelUp : false;
+		foreach(var sprite in ExtraBeanz)
+			sprite.enabled = vis ? levelUp : false;
 	}
 	
 	
