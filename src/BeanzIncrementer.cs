@@ -103,7 +103,7 @@ public class BeanzIncrementer : MonoBehaviour
 		//	Get New Balance Information
 		Request.New("get world currencies user","assets/world/currencies/get/",this.gameObject,
 		(r)=>{										
-			if( r.data.Get<bool>("success")==true)
+			if( r.data.Get<bool>("success"))
 			{			
 				time_offset = int.Parse(r.data["time"].Get<string>()) - ConvertToUnixTime(DateTime.UtcNow);
 				JSObject charArr = r.data["characters"];
@@ -141,10 +141,8 @@ public class BeanzIncrementer : MonoBehaviour
 						
 				JSObject currency = DataStorage.db[category][id].Get<JSObject>("currencies.beanz");
 				float interval = currency.Get<float>("interval");
-				int time_award_limit = currency.Get<int>("award_limit");
+				int award_limit = currency.Get<int>("award_limit");
 				float balance = currency.Get<float>("balance");
-				
-				int award_limit = time_award_limit;
 
 				if ( award_limit == -1 )
 				{
@@ -158,7 +156,7 @@ public class BeanzIncrementer : MonoBehaviour
 				info.interval = (int)( base_int / interval );
 				info.award_limit = award_limit;
 				
-				info.next_awarded = (int)(ConvertToUnixTime( DateTime.UtcNow ) + info.interval);
+				info.next_awarded = ConvertToUnixTime( DateTime.UtcNow ) + info.interval;
 				
 				info.balance = UnityEngine.Mathf.Min ( (int) balance, award_limit);
 								
@@ -182,9 +180,9 @@ public class BeanzIncrementer : MonoBehaviour
 			
 			int next = harvestable[id].next_awarded;
 			int interval = harvestable[id].interval;
-			int ulil = next - currTime;
+			int untilNext = next - currTime;
 			
-			if ( ulil < 0 && interval > 0 )
+			if ( untilNext < 0 && interval > 0 )
 			{
 				while( next < currTime )
 				{
