@@ -118,11 +118,9 @@ public static class Analytics {
 				} 
 				else {
 					// keep what was not sent: the lines past those sent, with any queued while the request was out
-					int line = 0;
+					List<String> queued = Analytics.GetQueuedRequestsAsStrings();
 					unsentAnalytics.Clear();
-					AyIO.ProcessEachLineFromFile(delegate(string json) {
-						if (line++ >= requestPayloads.Count) unsentAnalytics.Enqueue(JSObject.FromJSON(json));
-					}, Analytics._storageFileName);
+					for (int line = requestPayloads.Count; line < queued.Count; line++) unsentAnalytics.Enqueue(JSObject.FromJSON(queued[line]));
 					Analytics.WriteObjectQueueToFile(unsentAnalytics, Analytics._storageFileName);
 				}
 			}, true);
